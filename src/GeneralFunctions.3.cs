@@ -185,6 +185,26 @@ public partial class GeneralFunctions
         return dt;
     }
 
+    //Method to get LOC By Technology (module name, as above) in the current and previous snapshots, with the change in percent
+    public DataTable CheckTechLOCUnified(string strCentralSchema, string strConnectionString, string strCurrentVersion, string strPreviousVersion)
+    {
+        strCentralSchema = QuoteIdentifier(strCentralSchema);
+        // One row per technology found in either snapshot. A technology missing from one of them
+        // has a null count there, and then diffpercentage is null too.
+        string strQuery1 = "set search_path = " + strCentralSchema + "; "
+            + "with loc as (Select PT.SNAPSHOT_ID, PT.MODULE_NAME, sum(QV01.MEAS_VALUE) nloc From CSV_PORTF_TREE PT "
+            + " Join CSV_QUANTITY_VAL QV01 On QV01.CONTEXT_ID = PT.MODULE_ID And QV01.SNAPSHOT_ID = PT.SNAPSHOT_ID And QV01.MEASURE_ID = 10151 "
+            + " group by PT.SNAPSHOT_ID, PT.MODULE_NAME), "
+            + "cur as (select MODULE_NAME, nloc from loc where SNAPSHOT_ID = (select snapshot_id from dss_snapshots where snapshot_name = @curr)), "
+            + "prev as (select MODULE_NAME, nloc from loc where SNAPSHOT_ID = (select snapshot_id from dss_snapshots where snapshot_name = @prev)) "
+            + "select coalesce(cur.MODULE_NAME, prev.MODULE_NAME) as \"Technology\", cur.nloc as \"Current Version\", prev.nloc as \"Previous Version\", "
+            + "round((cur.nloc - prev.nloc) * 100.0 / nullif(prev.nloc, 0), 2) as diffpercentage "
+            + "from cur full outer join prev on cur.MODULE_NAME = prev.MODULE_NAME order by 1";
+
+        DataTable dt = RunSelect(strQuery1, strConnectionString, new NpgsqlParameter("curr", strCurrentVersion), new NpgsqlParameter("prev", strPreviousVersion));
+        return dt;
+    }
+
     /// <summary>
     /// Treats the first descendant of x as a template row, and each of its descendants becomes a
     /// string column. Every element with the same name as the template becomes a row.
@@ -532,6 +552,29 @@ public partial class GeneralFunctions
     }
 
     /// <summary>
+    /// Check to see how many of the transactions are empty (no function point)
+    /// </summary>
+    public DataTable Check2SmellEmptyTxn(string strLocalSchema, string strConnectionString)
+    {
+        strLocalSchema = QuoteIdentifier(strLocalSchema);
+        // Transactions are counted as in GetEmptyTxnRatio_2, an empty one having tf_ex = 0. The
+        // bands are: up to 10% empty is GREEN, above 10 up to 30 is AMBER, above 30 is RED.
+        string strQuery1 = "set search_path = " + strLocalSchema + ";" +
+                @"select coalesce(round(empty_count * 100.0 / nullif(total_count, 0), 3), 0) as percentage_empty,
+               CASE when total_count = 0 THEN 'No transactions'
+               when empty_count * 100.0 / total_count > 30 THEN 'RED'
+               when empty_count * 100.0 / total_count > 10 THEN 'AMBER'
+               else 'GREEN' end as flag
+      from (select count(cob.object_name) filter (where dtr.tf_ex = 0) as empty_count, count(cob.object_name) as total_count
+            from dss_transaction dtr, cdt_objects cob
+            where dtr.form_id = cob.object_id and dtr.cal_mergeroot_id = 0
+            and dtr.cal_flags not in (  8, 10, 126, 128,136, 138, 256, 258 )) txn";
+
+        DataTable dt = RunSelect(strQuery1, strConnectionString);
+        return dt;
+    }
+
+    /// <summary>
     /// Get all EFP modules' / Module's EFP sum and compute rescan variation using those informations
     /// </summary>
     /// <param name="strCentralSchema">delivery_central_147300_OCT18W03_2</param>
@@ -572,6 +615,76 @@ public partial class GeneralFunctions
         return dt;
     }
 
+    // AETP is read from this measure of csv_quantity_val; this is the one place that names it.
+    private const int intAETPMeasureId = 10470;
+
+    /// <summary>
+    /// AEFP (totalled as in Check13EFPVariation) and AETP of the newest snapshot, in one row. No
+    /// row comes back when either has no value.
+    /// </summary>
+    public DataTable Check171AEPRatio(string strCentralSchema, string strConnectionString)
+    {
+        strCentralSchema = QuoteIdentifier(strCentralSchema);
+        string strQuery1 = "set search_path = " + strCentralSchema + ";" +
+            @"  select * from (select (select sum(meas_value) from csv_quantity_val where measure_id in (10302,10312,10322,10301,10311,10321) and context_id = 3
+        and snapshot_id = s.snapshot_id) as current_aefp, (select sum(meas_value) from csv_quantity_val where measure_id = @aetp and context_id = 3
+        and snapshot_id = s.snapshot_id) as current_aetp from (select max(snapshot_id) as snapshot_id from dss_snapshots) s) aep
+      where current_aefp is not null and current_aetp is not null";
+
+        DataTable dt = RunSelect(strQuery1, strConnectionString, new NpgsqlParameter("aetp", intAETPMeasureId));
+        return dt;
+    }
+
+    /// <summary>
+    /// One row per metric that has results in only one of the two named snapshots: ADDED when only
+    /// the current one has them, LOST when only the previous one has.
+    /// </summary>
+    public DataTable Check161MetricsCount(string strCentralSchema, string strConnectionString, string strPreviousVersion, string strCurrentVersion)
+    {
+        strCentralSchema = QuoteIdentifier(strCentralSchema);
+        string strQuery1 = "set search_path = " + strCentralSchema + ";" +
+            @"  with cur as (select distinct metric_id from dss_metric_results where snapshot_id = (select snapshot_id from dss_snapshots where snapshot_name = @curr)),
+      prev as (select distinct metric_id from dss_metric_results where snapshot_id = (select snapshot_id from dss_snapshots where snapshot_name = @prev))
+      select coalesce(cur.metric_id, prev.metric_id) as metric_id, case when prev.metric_id is null then 'ADDED' else 'LOST' end as status
+      from cur full outer join prev on cur.metric_id = prev.metric_id
+      where cur.metric_id is null or prev.metric_id is null order by 1";
+
+        DataTable dt = RunSelect(strQuery1, strConnectionString, new NpgsqlParameter("curr", strCurrentVersion), new NpgsqlParameter("prev", strPreviousVersion));
+        return dt;
+    }
+
+    /// <summary>
+    /// For the newest snapshot: one row per transaction with an EFP status and per object of it,
+    /// ordered by transaction_full_name, with the object's change and its shared counter sc.
+    /// </summary>
+    public DataTable Check151EFPVldtn(string strLocalSchema, string strCentralSchema, string strConnectionString)
+    {
+        strLocalSchema = QuoteIdentifier(strLocalSchema);
+        strCentralSchema = QuoteIdentifier(strCentralSchema);
+        // The status labels follow GetEFPTransactionsNewest and GetChangedArtifacts; an object with
+        // no cost status is Unchanged. Links are taken from the newest snapshot and the one before
+        // it, so that objects deleted in the newest one still show under their transaction. sc is
+        // counted as in GetSharedObjects.
+        string strQuery1 = "set search_path = " + strCentralSchema + ";" +
+            @"  select t.object_full_name as transaction_full_name,
+        case r.metric_id when 10302 then 'ADDED' when 10312 then 'MODIFIED' when 10322 then 'DELETED' end as transaction_status,
+        case cs.change_type when 1 then 'Added' when 2 then 'Deleted' when 3 then 'Modified' else 'Unchanged' end as object_status,
+        (select count(objc.object_id) from " + strLocalSchema + ".dss_transaction dt, " + strLocalSchema + ".CDT_OBJECTS objt, " + strLocalSchema + @".dss_transactiondetails dtd,
+          " + strLocalSchema + ".cdt_objects objc, " + strCentralSchema + @".dss_translation_table cid
+          where dt.form_id = objt.object_id and dtd.object_id = dt.object_id and dtd.child_id = objc.object_id
+          and objc.object_id = cid.site_object_id and l.next_object_id = cid.object_id) as sc
+      from dss_metric_results r
+      join dss_objects t on t.object_id = r.object_id and t.object_type_id = 30002
+      join (select distinct previous_object_id, next_object_id from dss_link_info where link_type_id between 11002 and 11005
+        and snapshot_id in (select snapshot_id from dss_snapshots order by snapshot_id desc limit 2)) l on l.previous_object_id = t.object_id
+      left join adgv_cost_statuses cs on cs.object_id = l.next_object_id and cs.snapshot_id = r.snapshot_id
+      where r.metric_id in (10302, 10312, 10322) and r.snapshot_id = (select max(snapshot_id) from dss_snapshots)
+      order by 1";
+
+        DataTable dt = RunSelect(strQuery1, strConnectionString);
+        return dt;
+    }
+
     public DataTable Check131_DistinctExcludedObjects(string strCentralSchema, string strConnectionString)
     {
         strCentralSchema = QuoteIdentifier(strCentralSchema);
@@ -601,15 +714,6 @@ public partial class GeneralFunctions
 
         DataTable dt = RunSelect(strQuery1, strConnectionString);
         return dt;
-    }
-
-    /// <summary>
-    /// Null stays null. When concatenated in C#, null becomes an empty string, so the query
-    /// compares against ''.
-    /// </summary>
-    private static string EscapeSqlLiteral(string value)
-    {
-        return value == null ? null : value.Replace("'", "''");
     }
 
     /// <summary>

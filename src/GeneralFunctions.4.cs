@@ -370,9 +370,4 @@ public partial class GeneralFunctions
         return dt;
     }
     #endregion
-
-    private static string EscapeLiteral(string value)
-    {
-        return value == null ? null : value.Replace("'", "''");
-    }
 }

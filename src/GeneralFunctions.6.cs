@@ -10,13 +10,6 @@ using System.Text;
 
 public partial class GeneralFunctions
 {
-    private static string EscapeSqlLiteral(string value)
-    {
-        // Single quotes are doubled so the value can sit inside a SQL string literal. Null becomes
-        // an empty literal.
-        return value == null ? "" : value.Replace("'", "''");
-    }
-
     private static string QuoteSqlIdentifier(string name)
     {
         // The name is lowercased before quoting so it matches PostgreSQL's folding of unquoted

@@ -338,7 +338,7 @@ public partial class GeneralFunctions
     }
 
 
-    public int RunInsert_APP_COMPARE(string strQuery, string strConnectionString)
+    public int RunInsert_APP_COMPARE(string strQuery, string strConnectionString, params NpgsqlParameter[] parameters)
     {
         try
         {
@@ -347,13 +347,14 @@ public partial class GeneralFunctions
             dbconn.Open();
             NpgsqlCommand inserthd = new NpgsqlCommand(strQuery, dbconn);
             inserthd.CommandTimeout = 600000;
+            inserthd.Parameters.AddRange(parameters);
 
             int intRowsAffected = inserthd.ExecuteNonQuery();
 
             dbconn.Close();
             inserthd.Dispose();
             dbconn.Dispose();
-            dbconn.ClearPool();
+            NpgsqlConnection.ClearPool(dbconn);
             return intRowsAffected;
         }
         catch (Exception)
@@ -362,7 +363,7 @@ public partial class GeneralFunctions
         }
     }
 
-    public DataTable RunSelect(string strQuery, string strConnectionString)
+    public DataTable RunSelect(string strQuery, string strConnectionString, params NpgsqlParameter[] parameters)
     {
         string strConn = "";
         try
@@ -373,6 +374,7 @@ public partial class GeneralFunctions
             string strSql = strQuery;
             NpgsqlCommand inserthd = new NpgsqlCommand(strSql, dbconn);
             inserthd.CommandTimeout = 6000000;
+            inserthd.Parameters.AddRange(parameters);
             
             NpgsqlDataReader drslt = inserthd.ExecuteReader();
 
@@ -382,7 +384,7 @@ public partial class GeneralFunctions
             drslt.Dispose();
             inserthd.Dispose();
             dbconn.Dispose();
-            dbconn.ClearPool();
+            NpgsqlConnection.ClearPool(dbconn);
             return dt13;
         }
         catch (Exception)

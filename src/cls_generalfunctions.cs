@@ -322,7 +322,7 @@ Message:
                             strResult = "Delta of evolution is less than 5%";
                         }
 
-                        return "Success: Check 13.2; " + strColour + "; " + strResult + ";";
+                        return "Success; Check 13.2; " + strColour + "; " + strResult + ";";
                     }
                     return "Success; Check 13.2; Green; No excluded objects in current or previous;";
                 }
@@ -360,7 +360,7 @@ Message:
                     // This must run before the select that follows. That select reads the newest
                     // app_dmtreport row (highest id), so the report has to be stored first for the
                     // current versions to be checked.
-                    fetchDMTAlerts(strServPth, strAppName, strCurrentVersion, strPreviousVersion, strConnectionString);
+                    fetchDMTAlerts(strServPth, strAppName, currVerFldr1, strPreviousVersion, strConnectionString);
                     // The schema for app_dmtreport comes from the SchemaName app setting, not from
                     // any of the schema parameters.
                     dtPrefSrce = RunSelect("set search_path = " + System.Configuration.ConfigurationManager.AppSettings["SchemaName"].ToString() + "; " + "select * from app_dmtreport where appname = '" + strAppNameSql + "' order by id desc limit 1", strConnectionString);
@@ -423,7 +423,7 @@ Message:
                             strColour = "GREEN";
                             strResult = "Total number of DMT alerts : " + finalsum;
                         }
-                        return "Success: Check 14.1; " + strColour + "; " + strResult + ";";
+                        return "Success; Check 14.1; " + strColour + "; " + strResult + ";";
                     }
                     return "Failure; Check 14.1; WHITE; Application does not exist in app_dmtreport table;";
                 }
@@ -476,7 +476,7 @@ Message:
                         strc = "GREEN";
 
 
-                    return "Success: Check 15.1; " + strc + "; " + strResult + ";";
+                    return "Success; Check 15.1; " + strc + "; " + strResult + ";";
                 }
                 return "Failure; Check 15.1; WHITE; Recheck Application Properties;";
             }
@@ -522,7 +522,7 @@ Message:
                             strc = "RED";
                             strResult = "Shared count : " + blackRoomInconsistency.ToString() + " <br/>";
                         }
-                        return "Success: Check 15.2; " + strc + "; " + strResult + ";";
+                        return "Success; Check 15.2; " + strc + "; " + strResult + ";";
                     }
                     return "Failure; Check 15.2; WHITE; Recheck Application Properties;";
                 }
@@ -534,8 +534,9 @@ Message:
     }
     /// <summary>
     /// Walks the rows in order and evaluates each group of consecutive rows that share a
-    /// transaction_full_name. The counting therefore depends on the query returning rows grouped by
-    /// that column.
+    /// transaction_full_name, counting the transactions whose objects include both an added and a
+    /// deleted one. The counting therefore depends on the query returning rows grouped by that
+    /// column.
     /// </summary>
     public string RunCheck153(string strAppName, string strConnectionString, string strCentralSchema, string strLocalSchema, string strMngtSchema, string strCurrentVersion, string strPreviousVersion)
     {
@@ -557,22 +558,24 @@ Message:
                     {
                         for (int i = 0; i < blackRoomResult.Rows.Count; i++)
                         {
-                            if (blackRoomResult.Rows[i]["transaction_full_name"].ToString().Equals("Added") && !packagesAdded.ContainsValue("Added"))
-                                packagesAdded.Add(blackRoomResult.Rows[i]["transaction_full_name"].ToString(), "Added");
-                            if (blackRoomResult.Rows[i]["transaction_full_name"].ToString().Equals("Deleted") && !packagesAdded.ContainsValue("Deleted"))
-                                packagesDeleted.Add(blackRoomResult.Rows[i]["transaction_full_name"].ToString(), "Deleted");
-
-                            // A group is evaluated only when the name changes from the previous
-                            // row. Both dictionaries are then cleared, so each group starts empty.
+                            // A group is evaluated when the name changes from the previous row,
+                            // before this row is taken in, and the last group after the loop.
+                            // Both dictionaries are then cleared, so each group starts empty.
                             if (prevPkg != "" && (prevPkg != blackRoomResult.Rows[i]["transaction_full_name"].ToString()))
                             {
-                                if (packagesAdded.ContainsValue("Added") && packagesAdded.ContainsValue("Deleted"))
+                                if (packagesAdded.ContainsValue("Added") && packagesDeleted.ContainsValue("Deleted"))
                                     blackRoomInconsistency++;
                                 packagesAdded.Clear();
                                 packagesDeleted.Clear();
                             }
+                            if (blackRoomResult.Rows[i]["object_status"].ToString().Equals("Added") && !packagesAdded.ContainsValue("Added"))
+                                packagesAdded.Add(blackRoomResult.Rows[i]["transaction_full_name"].ToString(), "Added");
+                            if (blackRoomResult.Rows[i]["object_status"].ToString().Equals("Deleted") && !packagesDeleted.ContainsValue("Deleted"))
+                                packagesDeleted.Add(blackRoomResult.Rows[i]["transaction_full_name"].ToString(), "Deleted");
                             prevPkg = blackRoomResult.Rows[i]["transaction_full_name"].ToString();
                         }
+                        if (packagesAdded.ContainsValue("Added") && packagesDeleted.ContainsValue("Deleted"))
+                            blackRoomInconsistency++;
 
                         if (blackRoomInconsistency == 0)
                         {
@@ -587,7 +590,7 @@ Message:
                     }
                     else
                         strc = "GREEN";
-                    return "Success: Check 15.3; " + strc + "; " + strResult + ";";
+                    return "Success; Check 15.3; " + strc + "; " + strResult + ";";
                 }
                 return "Failure; Check 15.3; WHITE; Recheck Application Properties;";
             }
@@ -630,7 +633,7 @@ Message:
                             strResult = strResult + "Added : " + strCLMetAdded.ToString() + " <br/>";
                         if (strCLMetLost > 0)
                             strResult = strResult + "Lost : " + strCLMetLost.ToString();
-                        return "Success: Check 16.1; " + strc + "; " + strResult + ";";
+                        return "Success; Check 16.1; " + strc + "; " + strResult + ";";
                     }
                     strc = "Green";
                     return "Success; Check 16.1;" + strc + "; No added or lost metrics;";
@@ -679,7 +682,7 @@ Message:
                         // This is the direct AEFP to AETP ratio, not the share: 30 and 70 give
                         // 0.429.
                         strResult = strResult + "AEFP/AETP ratio : " + (Math.Round((strCurrAEFP / strCurrAETP), 3));
-                        return "Success: Check 17.1; " + strc + "; " + strResult + ";";
+                        return "Success; Check 17.1; " + strc + "; " + strResult + ";";
                     }
                     strc = "Green";
                     return "Success; Check 17.1;" + strc + ";AEP data not present;";
@@ -959,6 +962,22 @@ Message:
         string credentials = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(String.Format("{0}:{1}", userName, password)));
         authenticationString = String.Format("Basic {0}", credentials);
         return authenticationString;
+    }
+
+    /// <summary>
+    /// Reads the delivery tool's alert report of the given version under the delivery folder
+    /// (one package element a package, with its name, alerts and ignored alerts) and stores it,
+    /// as a serialised list of PackageInfo, in a new app_dmtreport row of the application.
+    /// </summary>
+    public void fetchDMTAlerts(string strServPth, string strAppName, string strCurrentVersion, string strPreviousVersion, string strConnectionString)
+    {
+        string strReport = DownloadContent(System.IO.Path.Combine(strServPth, strCurrentVersion, "dmt_alerts.xml"), "text/xml");
+        DataTable dtPackages = XElementToDataTable(System.Xml.Linq.XElement.Parse(strReport));
+        List<PackageInfo> list = new List<PackageInfo>();
+        foreach (DataRow row in dtPackages.Rows)
+            list.Add(new PackageInfo(row["name"].ToString(), row["alerts"].ToString(), row["ignored"].ToString()));
+        RunInsert_APP_COMPARE("set search_path = " + ConfigurationManager.AppSettings["SchemaName"] + "; insert into app_dmtreport (appname, json) values (@appname, @json)", strConnectionString,
+            new NpgsqlParameter("appname", strAppName), new NpgsqlParameter("json", JsonConvert.SerializeObject(list)));
     }
 
     public static Dictionary<string, string> package_hash = new Dictionary<string, string>();

@@ -9,10 +9,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 
-namespace RescanValidations
 
 
-{
     public partial class GeneralFunctions
     {
 
@@ -640,4 +638,3 @@ namespace RescanValidations
             return value == null ? null : value.Replace("'", "''");
         }
     }
-}
