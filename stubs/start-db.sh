@@ -6,6 +6,7 @@
 # stubs/delivery as the source folder. Run again, it starts afresh.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
+cd /  # the postgres user may not read the caller's folder
 port=${STUB_PGPORT:-55432}
 data=${STUB_PGDATA:-/tmp/rescan-stub-pg}
 bin=$(dirname "$(command -v initdb || ls /usr/lib/postgresql/*/bin/initdb | tail -n 1)")
