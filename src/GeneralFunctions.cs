@@ -152,7 +152,7 @@ public partial class GeneralFunctions
     public string GetFileExtenstion(string fullFileName)
     {
         string fileName = fullFileName.Split('.')[0].ToString();
-        string fileExtenstion = fullFileName.Split('.')[1].ToString();
+        string fileExtenstion = Path.GetExtension(fullFileName).TrimStart('.');
 
         return fileExtenstion;
     }
@@ -343,9 +343,9 @@ public partial class GeneralFunctions
         try
         {
             string strConn = strConnectionString;
-            NpgsqlConnection dbconn = new NpgsqlConnection(strConn);
+            using NpgsqlConnection dbconn = new NpgsqlConnection(strConn);
             dbconn.Open();
-            NpgsqlCommand inserthd = new NpgsqlCommand(strQuery, dbconn);
+            using NpgsqlCommand inserthd = new NpgsqlCommand(strQuery, dbconn);
             inserthd.CommandTimeout = 600000;
             inserthd.Parameters.AddRange(parameters);
 
@@ -359,7 +359,7 @@ public partial class GeneralFunctions
         }
         catch (Exception)
         {
-            return 0;
+            throw;
         }
     }
 
@@ -369,14 +369,14 @@ public partial class GeneralFunctions
         try
         {
             strConn = strConnectionString;
-            NpgsqlConnection dbconn = new NpgsqlConnection(strConn);
+            using NpgsqlConnection dbconn = new NpgsqlConnection(strConn);
             dbconn.Open();
             string strSql = strQuery;
-            NpgsqlCommand inserthd = new NpgsqlCommand(strSql, dbconn);
+            using NpgsqlCommand inserthd = new NpgsqlCommand(strSql, dbconn);
             inserthd.CommandTimeout = 6000000;
             inserthd.Parameters.AddRange(parameters);
             
-            NpgsqlDataReader drslt = inserthd.ExecuteReader();
+            using NpgsqlDataReader drslt = inserthd.ExecuteReader();
 
             DataTable dt13 = new DataTable();
             dt13.Load(drslt);
@@ -389,7 +389,7 @@ public partial class GeneralFunctions
         }
         catch (Exception)
         {
-            return null;
+            throw;
         }
     }
 
@@ -571,8 +571,8 @@ public partial class GeneralFunctions
               "    \t\tend as parent_program_name " +
               "  \t\t, cob.object_fullname as transactionfullname, cob.object_type_str as \"TX OBJECT TYPE\",dtr.DET as DET, DTR.FTR as FTR, " +
               "  \t           case DTR.isinput " +
-              "   \t\t\twhen 1 then 'EI' " +
-              "   \t\t\twhen 0 then 'EO_EQ' " +
+              "   \t\t\twhen 0 then 'EI' " +
+              "   \t\t\twhen 1 then 'EO_EQ' " +
               "   \t\t   END as DefaultType, " +
               "    \t           case DTR.isinput " +
               "   \t\t\twhen 0 then 'EI' " +

@@ -381,19 +381,16 @@ Message:
                         for (int i = 0; i < list.Count; i++)
                         {
                             PackageInfo stu = list[i];
-                            finalDMT.Rows.Add(stu.getpkgName(), stu.getalerts(), stu.get_ign_alerts());
+                            finalDMT.Rows.Add(stu.getpkgName().Trim(), stu.getalerts(), stu.get_ign_alerts());
                         }
                         DataView view = new DataView(finalDMT);
                         // Gives one row per distinct package name, so that duplicate package
-                        // entries in the report are summed together.
+                        // entries in the report, names trimmed, are summed together.
                         DataTable justSingleColumnTable = view.ToTable(true, "Package");
                         int finalsum = 0;
                         for (int j = 0; j < justSingleColumnTable.Rows.Count; j++)
                         {
                             string strPackageName = justSingleColumnTable.Rows[j]["Package"].ToString();
-                            // Only the stored row value is trimmed, so a package name that has
-                            // surrounding spaces in the distinct list matches no rows.
-                            // CopyToDataTable throws when the sequence is empty.
                             DataTable sample = finalDMT.AsEnumerable().Where(row => row.Field<string>("Package").Trim() == strPackageName).CopyToDataTable();
                             int sum1 = 0;
                             int sum2 = 0;
@@ -435,7 +432,7 @@ Message:
     }
     /// <summary>
     /// Counts rows whose transaction is MODIFIED while the object itself is Unchanged. Any such row
-    /// rates Red. An empty or null result is Green with an empty message.
+    /// rates Red. An empty result is Green with an empty message.
     /// </summary>
     public string RunCheck151(string strAppName, string strConnectionString, string strCentralSchema, string strLocalSchema, string strMngtSchema, string strCurrentVersion, string strPreviousVersion)
     {

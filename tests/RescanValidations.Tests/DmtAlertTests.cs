@@ -26,10 +26,13 @@ public class DmtAlertTests
         Assert.Equal("Success; Check 14.1; GREEN; Total number of DMT alerts : 0;", run.Result("Check 14.1"));
     }
 
-    [Fact]
-    public void PackageListedTwiceCountsBothEntries()
+    // A name with surrounding spaces is the same package.
+    [Theory]
+    [InlineData("dmt_twice", "Cobol sources")]
+    [InlineData("dmt_spaced", " Cobol sources ")]
+    public void PackageListedTwiceCountsBothEntries(string prefix, string secondName)
     {
-        var run = StandIn.Run("dmt_twice", delivery: Delivery(Package("Cobol sources", 5, 2) + Package("Cobol sources", 2, 0)));
+        var run = StandIn.Run(prefix, delivery: Delivery(Package("Cobol sources", 5, 2) + Package(secondName, 2, 0)));
         Assert.Equal("Success; Check 14.1; RED; Total number of DMT alerts : 5;", run.Result("Check 14.1"));
     }
 

@@ -31,6 +31,13 @@ public class EfpTransactionTests
     }
 
     [Fact]
+    public void FailingQueryFailsTheCheck()
+    {
+        var run = StandIn.Run("efp_no_links", "drop table :\"central\".dss_link_info;");
+        Assert.Equal("Failed; Check 15.1; runtime exception;", run.Result("Check 15.1"));
+    }
+
+    [Fact]
     public void NoTransactionStatusLeavesNothingToCount()
     {
         var run = StandIn.Run("efp_none", "delete from :\"central\".dss_metric_results where metric_id in (10302, 10312, 10322);");
