@@ -100,12 +100,12 @@ public partial class GeneralFunctions
     "   " + strCentralSchema + ".dss_objects o2, " +
     "   " + strCentralSchema + ".DSS_TRANSLATION_TABLE tt2 " +
     " where  m.OBJECT_ID = 3 " +
-    "   AND m.SNAPSHOT_ID = (select max(snapshot_id) from dss_snapshots) " +
+    "   AND m.SNAPSHOT_ID = (select max(snapshot_id) from " + strCentralSchema + ".dss_snapshots) " +
     "   AND cs1.object_id = o.object_id " +
     "   AND l.PREVIOUS_OBJECT_ID = m.MODULE_ID " +
     "   AND l.LINK_TYPE_ID = 3 " +
     "   AND cs1.OBJECT_ID = l.NEXT_OBJECT_ID " +
-    "   AND cs1.SNAPSHOT_ID = (select max(snapshot_id) from dss_snapshots) " +
+    "   AND cs1.SNAPSHOT_ID = (select max(snapshot_id) from " + strCentralSchema + ".dss_snapshots) " +
     "   and o.object_type_id = ot.object_type_id " +
     "   AND cs1.CHANGE_TYPE IN(1,2,3) " +
     "   and ot.object_type_name = 'Java Method' " +
@@ -165,20 +165,20 @@ public partial class GeneralFunctions
     "         and cs1.object_id = cid.object_id) as Share_Counter " +
     " from " +
 
-    " ADGV_COST_STATUSES cs1, " +
-        "  DSS_LINKS l, " +
-    " DSS_MODULE_LINKS m, " +
-    " DSS_OBJECTS o, " +
-    " dss_object_types ot " +
+    " " + strCentralSchema + ".ADGV_COST_STATUSES cs1, " +
+        "  " + strCentralSchema + ".DSS_LINKS l, " +
+    " " + strCentralSchema + ".DSS_MODULE_LINKS m, " +
+    " " + strCentralSchema + ".DSS_OBJECTS o, " +
+    " " + strCentralSchema + ".dss_object_types ot " +
    " where  " +
 
             "m.OBJECT_ID = 3 "+
-            "AND m.SNAPSHOT_ID = (select max(snapshot_id) from dss_snapshots) "+
+            "AND m.SNAPSHOT_ID = (select max(snapshot_id) from " + strCentralSchema + ".dss_snapshots) "+
          "AND cs1.object_id = o.object_id "+
         "AND l.PREVIOUS_OBJECT_ID = m.MODULE_ID "+
          "AND l.LINK_TYPE_ID = 3 "+
           "AND cs1.OBJECT_ID = l.NEXT_OBJECT_ID "+
-          "AND cs1.SNAPSHOT_ID = (select max(snapshot_id) from dss_snapshots) "  +
+          "AND cs1.SNAPSHOT_ID = (select max(snapshot_id) from " + strCentralSchema + ".dss_snapshots) "  +
           "and o.object_type_id = ot.object_type_id "+
           " AND cs1.CHANGE_TYPE IN(1, 2, 3) "+
           " AND ot.object_type_name = 'Cobol Program'";

@@ -350,7 +350,7 @@ public partial class GeneralFunctions
         // application, filtered by name. Build files and designer files are excluded here, and the
         // module-content query must exclude the same patterns for the counts to line up.
         string b1q = "set search_path = " + strCentralSchema + "; Select distinct SUBSTRING( dst.source_path FROM '\\.([a-z]+)$') as extension, count(*) from dss_source_texts dst " +
-            "  ,  dss_snapshots dsn where dst.application_id = dsn.application_id and dsn.snapshot_name = '" + EscapeSqlLiteral(strCurrVersion) + "' and lower(dst.source_path) not SIMILAR TO '%.src%|%.csproj%|%.vbproj%|%.designer.cs%'" +
+            "  ,  dss_snapshots dsn where dst.application_id = dsn.application_id and dsn.snapshot_name = '" + EscapeSqlLiteral(strCurrVersion) + "' and lower(dst.source_path) not SIMILAR TO '%.src%|%.csproj%|%.vbproj%|%.designer.cs%|%.class%'" +
             "group by extension" +
             " order by 1";
 
@@ -391,7 +391,6 @@ public partial class GeneralFunctions
     public DataTable Check3AnaVSDashQuery1ModuleContent(string strLocalSchema, string strConnectionString)
     {
         // Files are made distinct before counting, so a file holding several objects counts once.
-        // This query also excludes .class files, which the analyzed query does not.
         string b1q = "set search_path = " + strLocalSchema + "; select substring(p.file_path from '\\.([a-z]+)$') ext, count(*) " +
             "from" +
             "(select distinct file_path from csv_file_objects cfo, CTT_OBJECT_APPLICATIONS coa where cfo.object_id = coa.object_id and properties != 1) p where " +

@@ -1,4 +1,5 @@
 using log4net;
+using Newtonsoft.Json;
 using Npgsql;
 using System;
 using System.Collections.Generic;
@@ -444,15 +445,14 @@ public partial class GeneralFunctions
                 {
                     if (j < table.Columns.Count - 1)
                     {
-                        // Values are written as text with no escaping, so a quote or backslash in
-                        // a column name or value will produce malformed JSON. Every value becomes
+                        // Names and values are written as escaped JSON strings. Every value becomes
                         // a JSON string, including numbers and DBNull, which turns into an empty
                         // string.
-                        JSONString.Append("\"" + table.Columns[j].ColumnName.ToString() + "\":" + "\"" + table.Rows[i][j].ToString() + "\",");
+                        JSONString.Append(JsonConvert.ToString(table.Columns[j].ColumnName.ToString()) + ":" + JsonConvert.ToString(table.Rows[i][j].ToString()) + ",");
                     }
                     else if (j == table.Columns.Count - 1)
                     {
-                        JSONString.Append("\"" + table.Columns[j].ColumnName.ToString() + "\":" + "\"" + table.Rows[i][j].ToString() + "\"");
+                        JSONString.Append(JsonConvert.ToString(table.Columns[j].ColumnName.ToString()) + ":" + JsonConvert.ToString(table.Rows[i][j].ToString()));
                     }
                 }
                 if (i == table.Rows.Count - 1)
@@ -593,13 +593,13 @@ public partial class GeneralFunctions
                         int lowerbound = 0, upperbound = 6, amberLower = 6;
                         int amberupper = 8, redLower = 8;
                         string strColor = "";
-                        // An average above 8 is Red and an average strictly between 6 and 8 is
-                        // Amber. An average of exactly 8, or 6 and below, is Green.
+                        // An average above 8 is Red and an average above 6 up to 8 is Amber. An
+                        // average of 6 and below is Green.
                         if (avgcount > redLower)
                             strColor = "Red";
                         else
                         {
-                            if (avgcount > amberLower && avgcount < amberupper)
+                            if (avgcount > amberLower && avgcount <= amberupper)
                                 strColor = "Amber";
                             else
                                 strColor = "Green";
@@ -682,10 +682,10 @@ public partial class GeneralFunctions
                     int FPRedUpperbound = 20;
                     string strColor = "";
 
-                    // A change above 20 is Red and a change strictly between 10 and 20 is Amber. A
-                    // change of exactly 10 or exactly 20 rates Green.
+                    // A change above 20 is Red and a change above 10 up to 20 is Amber. A change
+                    // of 10 or less rates Green.
                     if (TotalFPChange > FPRedUpperbound) { strColor = "Red"; }
-                    else if (TotalFPChange > FPAmberUpperBound && TotalFPChange < FPRedLowerBound)
+                    else if (TotalFPChange > FPAmberUpperBound && TotalFPChange <= FPRedLowerBound)
                     { strColor = "Amber"; }
                     else { strColor = "Green"; }
                     return "Success; Check 83; " + strColor + "; " + strResult + ";";
