@@ -28,9 +28,9 @@ public partial class GeneralFunctions
     {
     
 
-        string z = "set search_path = " + strCentralSchema + "; SELECT DISTINCT DMR.object_id MtId, DOB.object_id ObjId,   DOB.object_name ObjName,    DOB.object_full_name ObjFullName,    DOB.object_description ObjDescription,    DMR.METRIC_NUM_VALUE MtValue,    DMR.METRIC_CHAR_VALUE MtValueDetail       FROM DSS_METRIC_RESULTS DMR,     DSS_LINK_INFO DLO,      DSS_LINK_INFO DLO_MA,       DSS_MODULE_LINKS DML,       DSS_OBJECTS DOB,      DSS_LINKS DLI       WHERE      DMR.metric_id in (10203,10204) AND      DMR.snapshot_id=(select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(strCurrVersion) + "') AND     DMR.object_id=DLO.next_object_id AND     DOB.object_id=DLI.next_object_id AND      DLI.link_type_id IN (11000, 11002) AND     DLI.previous_object_id=DMR.object_id AND     DLO.link_type_id=3 AND     DLO.previous_object_id=DML.module_id AND      DLO.snapshot_id=DMR.snapshot_id AND     DML.snapshot_id=DMR.snapshot_id AND      DML.object_id=DLO_MA.next_object_id AND     DLO_MA.link_type_id=1 AND     DLO_MA.snapshot_id=DMR.snapshot_id    ORDER BY ObjName ASC";
+        string strQuery = "set search_path = " + strCentralSchema + "; SELECT DISTINCT DMR.object_id MtId, DOB.object_id ObjId,   DOB.object_name ObjName,    DOB.object_full_name ObjFullName,    DOB.object_description ObjDescription,    DMR.METRIC_NUM_VALUE MtValue,    DMR.METRIC_CHAR_VALUE MtValueDetail       FROM DSS_METRIC_RESULTS DMR,     DSS_LINK_INFO DLO,      DSS_LINK_INFO DLO_MA,       DSS_MODULE_LINKS DML,       DSS_OBJECTS DOB,      DSS_LINKS DLI       WHERE      DMR.metric_id in (10203,10204) AND      DMR.snapshot_id=(select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(strCurrVersion) + "') AND     DMR.object_id=DLO.next_object_id AND     DOB.object_id=DLI.next_object_id AND      DLI.link_type_id IN (11000, 11002) AND     DLI.previous_object_id=DMR.object_id AND     DLO.link_type_id=3 AND     DLO.previous_object_id=DML.module_id AND      DLO.snapshot_id=DMR.snapshot_id AND     DML.snapshot_id=DMR.snapshot_id AND      DML.object_id=DLO_MA.next_object_id AND     DLO_MA.link_type_id=1 AND     DLO_MA.snapshot_id=DMR.snapshot_id    ORDER BY ObjName ASC";
 
-        DataTable dt1 = RunSelect(z, strConnectionString);
+        DataTable dt1 = RunSelect(strQuery, strConnectionString);
 
         return dt1;
     }
@@ -40,9 +40,9 @@ public partial class GeneralFunctions
     //method to return Data table from Check 8.2 Query1 
     public DataTable Check82Query1DataFunctions(string strCentralSchema, string strConnectionString, string strCurrVersion)
     {
-        string z = "set search_path = " + strCentralSchema + "; SELECT DISTINCT DMR.object_id MtId, DOB.object_id ObjId,    DOB.object_name ObjName,     DOB.object_full_name ObjFullName,    DOB.object_description ObjDescription,   DMR.METRIC_NUM_VALUE MtValue,    DMR.METRIC_CHAR_VALUE MtValueDetail     FROM DSS_METRIC_RESULTS DMR,      DSS_LINK_INFO DLO,     DSS_LINK_INFO DLO_MA,     DSS_MODULE_LINKS DML,    DSS_OBJECTS DOB,     DSS_LINKS DLI     WHERE    DMR.metric_id in (10203) AND      DMR.snapshot_id=(select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(strCurrVersion) + "') AND    DMR.object_id=DLO.next_object_id AND     DOB.object_id=DLI.next_object_id AND      DLI.link_type_id IN (11000, 11002) AND     DLI.previous_object_id=DMR.object_id AND     DLO.link_type_id=3 AND     DLO.previous_object_id=DML.module_id AND      DLO.snapshot_id=DMR.snapshot_id AND     DML.snapshot_id=DMR.snapshot_id AND      DML.object_id=DLO_MA.next_object_id AND     DLO_MA.link_type_id=1 AND     DLO_MA.snapshot_id=DMR.snapshot_id    ORDER BY ObjName ASC";
+        string strQuery = "set search_path = " + strCentralSchema + "; SELECT DISTINCT DMR.object_id MtId, DOB.object_id ObjId,    DOB.object_name ObjName,     DOB.object_full_name ObjFullName,    DOB.object_description ObjDescription,   DMR.METRIC_NUM_VALUE MtValue,    DMR.METRIC_CHAR_VALUE MtValueDetail     FROM DSS_METRIC_RESULTS DMR,      DSS_LINK_INFO DLO,     DSS_LINK_INFO DLO_MA,     DSS_MODULE_LINKS DML,    DSS_OBJECTS DOB,     DSS_LINKS DLI     WHERE    DMR.metric_id in (10203) AND      DMR.snapshot_id=(select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(strCurrVersion) + "') AND    DMR.object_id=DLO.next_object_id AND     DOB.object_id=DLI.next_object_id AND      DLI.link_type_id IN (11000, 11002) AND     DLI.previous_object_id=DMR.object_id AND     DLO.link_type_id=3 AND     DLO.previous_object_id=DML.module_id AND      DLO.snapshot_id=DMR.snapshot_id AND     DML.snapshot_id=DMR.snapshot_id AND      DML.object_id=DLO_MA.next_object_id AND     DLO_MA.link_type_id=1 AND     DLO_MA.snapshot_id=DMR.snapshot_id    ORDER BY ObjName ASC";
 
-        DataTable dt1 = RunSelect(z, strConnectionString);
+        DataTable dt1 = RunSelect(strQuery, strConnectionString);
 
         return dt1;
     }
@@ -53,9 +53,9 @@ public partial class GeneralFunctions
         // DET, RET and TYPE are cut by position out of metric_char_value, so the text must contain
         // 'DET:', 'RET:', ', ' and '(' in the expected layout. RET takes at most the 3 characters
         // after 'RET:' and stops at the first comma.
-        string z = "set search_path = " + strCentralSchema + "; select *,left(substring(metric_char_value from position('DET:' in metric_char_value)+5 for (position(', ' in metric_char_value)-position('DET:' in metric_char_value))),position(',' in left(substring(metric_char_value from position('DET:' in metric_char_value)+5 for (position(', ' in metric_char_value)-position('DET:' in metric_char_value))),position(',' in metric_char_value)-2))-1) as \"DET\", substring(substring(metric_char_value from position('RET:' in metric_char_value)+5 for 3) from 0 for position (',' in substring(metric_char_value from position('RET:' in metric_char_value)+5 for 3))) as \"RET\", substring(metric_char_value from position ('(' in metric_char_value)+1 for 8) as \"TYPE\" from dss_metric_results where metric_id = 10203 and snapshot_id = (select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(strCurrVersion) + "')";
+        string strQuery = "set search_path = " + strCentralSchema + "; select *,left(substring(metric_char_value from position('DET:' in metric_char_value)+5 for (position(', ' in metric_char_value)-position('DET:' in metric_char_value))),position(',' in left(substring(metric_char_value from position('DET:' in metric_char_value)+5 for (position(', ' in metric_char_value)-position('DET:' in metric_char_value))),position(',' in metric_char_value)-2))-1) as \"DET\", substring(substring(metric_char_value from position('RET:' in metric_char_value)+5 for 3) from 0 for position (',' in substring(metric_char_value from position('RET:' in metric_char_value)+5 for 3))) as \"RET\", substring(metric_char_value from position ('(' in metric_char_value)+1 for 8) as \"TYPE\" from dss_metric_results where metric_id = 10203 and snapshot_id = (select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(strCurrVersion) + "')";
 
-        DataTable dt1 = RunSelect(z, strConnectionString);
+        DataTable dt1 = RunSelect(strQuery, strConnectionString);
 
         return dt1;
     }
@@ -65,9 +65,9 @@ public partial class GeneralFunctions
     {
         // The only difference between the current and previous queries is the snapshot name. Keep
         // the two queries in step so their rows can be compared.
-        string z = "set search_path = " + strCentralSchema + "; SELECT   DISTINCT DMR.object_id MtId,  DOB.OBJECT_ID ObjId,   DOB.OBJECT_FULL_NAME ObjFullname,    DMR.METRIC_NUM_VALUE MtValue,     DMR.METRIC_CHAR_VALUE MtValueDetail,     DML.OBJECT_ID ModuleId               FROM DSS_METRIC_HISTO_TREE DMHT               JOIN DSS_METRIC_RESULTS DMR      ON (DMHT.SNAPSHOT_ID =  (select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(strCurrVersion) + "')  AND         DMHT.METRIC_PARENT_ID = 10300 AND         DMR.SNAPSHOT_ID = DMHT.SNAPSHOT_ID AND         DMR.METRIC_ID = DMHT.METRIC_ID)             JOIN DSS_OBJECT_INFO obj     ON (obj.SNAPSHOT_ID = DMHT.SNAPSHOT_ID AND        DMR.OBJECT_ID = obj.OBJECT_ID)              JOIN DSS_LINKS DLI     ON (DLI.PREVIOUS_OBJECT_ID = DMR.OBJECT_ID AND         DLI.LINK_TYPE_ID IN (11000, 11002))               JOIN DSS_OBJECTS DOB      ON (DOB.OBJECT_ID = DLI.NEXT_OBJECT_ID)              JOIN DSS_LINK_INFO DLO     ON (DLO.LINK_TYPE_ID = 3 AND         DLO.NEXT_OBJECT_ID = obj.OBJECT_ID AND         DLO.SNAPSHOT_ID = obj.SNAPSHOT_ID)             JOIN DSS_MODULE_LINKS DML     ON (DML.SNAPSHOT_ID = obj.SNAPSHOT_ID AND         DML.MODULE_ID = DLO.PREVIOUS_OBJECT_ID)               JOIN DSS_LINK_INFO DLO_MA     ON (DLO_MA.LINK_TYPE_ID = 1 AND          DLO_MA.SNAPSHOT_ID = obj.SNAPSHOT_ID AND           DML.OBJECT_ID = DLO_MA.NEXT_OBJECT_ID)              ORDER BY 2 DESC";
+        string strQuery = "set search_path = " + strCentralSchema + "; SELECT   DISTINCT DMR.object_id MtId,  DOB.OBJECT_ID ObjId,   DOB.OBJECT_FULL_NAME ObjFullname,    DMR.METRIC_NUM_VALUE MtValue,     DMR.METRIC_CHAR_VALUE MtValueDetail,     DML.OBJECT_ID ModuleId               FROM DSS_METRIC_HISTO_TREE DMHT               JOIN DSS_METRIC_RESULTS DMR      ON (DMHT.SNAPSHOT_ID =  (select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(strCurrVersion) + "')  AND         DMHT.METRIC_PARENT_ID = 10300 AND         DMR.SNAPSHOT_ID = DMHT.SNAPSHOT_ID AND         DMR.METRIC_ID = DMHT.METRIC_ID)             JOIN DSS_OBJECT_INFO obj     ON (obj.SNAPSHOT_ID = DMHT.SNAPSHOT_ID AND        DMR.OBJECT_ID = obj.OBJECT_ID)              JOIN DSS_LINKS DLI     ON (DLI.PREVIOUS_OBJECT_ID = DMR.OBJECT_ID AND         DLI.LINK_TYPE_ID IN (11000, 11002))               JOIN DSS_OBJECTS DOB      ON (DOB.OBJECT_ID = DLI.NEXT_OBJECT_ID)              JOIN DSS_LINK_INFO DLO     ON (DLO.LINK_TYPE_ID = 3 AND         DLO.NEXT_OBJECT_ID = obj.OBJECT_ID AND         DLO.SNAPSHOT_ID = obj.SNAPSHOT_ID)             JOIN DSS_MODULE_LINKS DML     ON (DML.SNAPSHOT_ID = obj.SNAPSHOT_ID AND         DML.MODULE_ID = DLO.PREVIOUS_OBJECT_ID)               JOIN DSS_LINK_INFO DLO_MA     ON (DLO_MA.LINK_TYPE_ID = 1 AND          DLO_MA.SNAPSHOT_ID = obj.SNAPSHOT_ID AND           DML.OBJECT_ID = DLO_MA.NEXT_OBJECT_ID)              ORDER BY 2 DESC";
 
-        DataTable dt1 = RunSelect(z, strConnectionString);
+        DataTable dt1 = RunSelect(strQuery, strConnectionString);
 
         return dt1;
     }
@@ -75,9 +75,9 @@ public partial class GeneralFunctions
     //method to return Data table from Check 2.5.4 - Query2 
     public DataTable Check84Query2AEFPPrevious(string strCentralSchema, string strConnectionString, string strPrevVersion)
     {
-        string z = "set search_path = " + strCentralSchema + "; SELECT   DISTINCT DMR.object_id MtId,  DOB.OBJECT_ID ObjId,   DOB.OBJECT_FULL_NAME ObjFullname,    DMR.METRIC_NUM_VALUE MtValue,     DMR.METRIC_CHAR_VALUE MtValueDetail,     DML.OBJECT_ID ModuleId               FROM DSS_METRIC_HISTO_TREE DMHT               JOIN DSS_METRIC_RESULTS DMR      ON (DMHT.SNAPSHOT_ID =  (select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(strPrevVersion) + "')  AND         DMHT.METRIC_PARENT_ID = 10300 AND         DMR.SNAPSHOT_ID = DMHT.SNAPSHOT_ID AND         DMR.METRIC_ID = DMHT.METRIC_ID)             JOIN DSS_OBJECT_INFO obj     ON (obj.SNAPSHOT_ID = DMHT.SNAPSHOT_ID AND        DMR.OBJECT_ID = obj.OBJECT_ID)              JOIN DSS_LINKS DLI     ON (DLI.PREVIOUS_OBJECT_ID = DMR.OBJECT_ID AND         DLI.LINK_TYPE_ID IN (11000, 11002))               JOIN DSS_OBJECTS DOB      ON (DOB.OBJECT_ID = DLI.NEXT_OBJECT_ID)              JOIN DSS_LINK_INFO DLO     ON (DLO.LINK_TYPE_ID = 3 AND         DLO.NEXT_OBJECT_ID = obj.OBJECT_ID AND         DLO.SNAPSHOT_ID = obj.SNAPSHOT_ID)             JOIN DSS_MODULE_LINKS DML     ON (DML.SNAPSHOT_ID = obj.SNAPSHOT_ID AND         DML.MODULE_ID = DLO.PREVIOUS_OBJECT_ID)               JOIN DSS_LINK_INFO DLO_MA     ON (DLO_MA.LINK_TYPE_ID = 1 AND          DLO_MA.SNAPSHOT_ID = obj.SNAPSHOT_ID AND           DML.OBJECT_ID = DLO_MA.NEXT_OBJECT_ID)              ORDER BY 2 DESC";
+        string strQuery = "set search_path = " + strCentralSchema + "; SELECT   DISTINCT DMR.object_id MtId,  DOB.OBJECT_ID ObjId,   DOB.OBJECT_FULL_NAME ObjFullname,    DMR.METRIC_NUM_VALUE MtValue,     DMR.METRIC_CHAR_VALUE MtValueDetail,     DML.OBJECT_ID ModuleId               FROM DSS_METRIC_HISTO_TREE DMHT               JOIN DSS_METRIC_RESULTS DMR      ON (DMHT.SNAPSHOT_ID =  (select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(strPrevVersion) + "')  AND         DMHT.METRIC_PARENT_ID = 10300 AND         DMR.SNAPSHOT_ID = DMHT.SNAPSHOT_ID AND         DMR.METRIC_ID = DMHT.METRIC_ID)             JOIN DSS_OBJECT_INFO obj     ON (obj.SNAPSHOT_ID = DMHT.SNAPSHOT_ID AND        DMR.OBJECT_ID = obj.OBJECT_ID)              JOIN DSS_LINKS DLI     ON (DLI.PREVIOUS_OBJECT_ID = DMR.OBJECT_ID AND         DLI.LINK_TYPE_ID IN (11000, 11002))               JOIN DSS_OBJECTS DOB      ON (DOB.OBJECT_ID = DLI.NEXT_OBJECT_ID)              JOIN DSS_LINK_INFO DLO     ON (DLO.LINK_TYPE_ID = 3 AND         DLO.NEXT_OBJECT_ID = obj.OBJECT_ID AND         DLO.SNAPSHOT_ID = obj.SNAPSHOT_ID)             JOIN DSS_MODULE_LINKS DML     ON (DML.SNAPSHOT_ID = obj.SNAPSHOT_ID AND         DML.MODULE_ID = DLO.PREVIOUS_OBJECT_ID)               JOIN DSS_LINK_INFO DLO_MA     ON (DLO_MA.LINK_TYPE_ID = 1 AND          DLO_MA.SNAPSHOT_ID = obj.SNAPSHOT_ID AND           DML.OBJECT_ID = DLO_MA.NEXT_OBJECT_ID)              ORDER BY 2 DESC";
 
-        DataTable dt1 = RunSelect(z, strConnectionString);
+        DataTable dt1 = RunSelect(strQuery, strConnectionString);
 
         return dt1;
     }
@@ -88,9 +88,9 @@ public partial class GeneralFunctions
         // Counts objects and sums the metric 10151 values per object type for one snapshot, using
         // only the rows where metric_value_index is 1. Check84Query4LOCPrevious must keep the same
         // filter.
-        string z = "set search_path = " + strCentralSchema + "; select idtyp, typdsc as Type, count(dmr.object_id) as NumberOfObject, sum(metric_num_value) TotalLoC  from dss_metric_results dmr  join dss_object_info dos  on dos.object_id = dmr.object_id  join typ  on idtyp = dos.object_type_id  where dmr.metric_id  = 10151  and dmr.snapshot_id = (select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(strCurrVersion) + "')  and dos.snapshot_id = dmr.snapshot_id  and dmr.metric_value_index= 1  group by idtyp, typdsc order by idtyp, typdsc ";
+        string strQuery = "set search_path = " + strCentralSchema + "; select idtyp, typdsc as Type, count(dmr.object_id) as NumberOfObject, sum(metric_num_value) TotalLoC  from dss_metric_results dmr  join dss_object_info dos  on dos.object_id = dmr.object_id  join typ  on idtyp = dos.object_type_id  where dmr.metric_id  = 10151  and dmr.snapshot_id = (select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(strCurrVersion) + "')  and dos.snapshot_id = dmr.snapshot_id  and dmr.metric_value_index= 1  group by idtyp, typdsc order by idtyp, typdsc ";
 
-        DataTable dt1 = RunSelect(z, strConnectionString);
+        DataTable dt1 = RunSelect(strQuery, strConnectionString);
 
         return dt1;
     }
@@ -98,9 +98,9 @@ public partial class GeneralFunctions
     //method to return Data table from Check 2.5.4 - Query4 
     public DataTable Check84Query4LOCPrevious(string strCentralSchema, string strConnectionString, string strPrevVersion)
     {
-        string z = "set search_path = " + strCentralSchema + "; select idtyp, typdsc as Type, count(dmr.object_id) as NumberOfObject, sum(metric_num_value) TotalLoC  from dss_metric_results dmr  join dss_object_info dos  on dos.object_id = dmr.object_id  join typ  on idtyp = dos.object_type_id  where dmr.metric_id  = 10151  and dmr.snapshot_id = (select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(strPrevVersion) + "')  and dos.snapshot_id = dmr.snapshot_id  and dmr.metric_value_index= 1  group by idtyp, typdsc order by idtyp, typdsc ";
+        string strQuery = "set search_path = " + strCentralSchema + "; select idtyp, typdsc as Type, count(dmr.object_id) as NumberOfObject, sum(metric_num_value) TotalLoC  from dss_metric_results dmr  join dss_object_info dos  on dos.object_id = dmr.object_id  join typ  on idtyp = dos.object_type_id  where dmr.metric_id  = 10151  and dmr.snapshot_id = (select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(strPrevVersion) + "')  and dos.snapshot_id = dmr.snapshot_id  and dmr.metric_value_index= 1  group by idtyp, typdsc order by idtyp, typdsc ";
 
-        DataTable dt1 = RunSelect(z, strConnectionString);
+        DataTable dt1 = RunSelect(strQuery, strConnectionString);
 
         return dt1;
     }
@@ -110,12 +110,12 @@ public partial class GeneralFunctions
         // The result is a single value for the application-level object (type -102) and the given
         // metric id, at metric_value_index 0. If the snapshot name is unknown, the subquery
         // returns null and no rows come back.
-        string z = "set search_path = " + strCentralSchema + "; select metric_num_value from dss_metric_results dmr, dss_objects app_obj " +
+        string strQuery = "set search_path = " + strCentralSchema + "; select metric_num_value from dss_metric_results dmr, dss_objects app_obj " +
          " where dmr.object_id = app_obj.object_id " +
          " and app_obj.object_type_id = -102 " +
          " and metric_id = " + intBCID + " and metric_value_index = 0 and snapshot_id = (select snapshot_id from dss_snapshots where snapshot_name = '" + EscapeSqlLiteral(Version) + "')";
 
-        DataTable dt1 = RunSelect(z, strConnectionString);
+        DataTable dt1 = RunSelect(strQuery, strConnectionString);
 
         return dt1;
     }
@@ -125,8 +125,8 @@ public partial class GeneralFunctions
         // The second UNION branch adds one 'No End Point' row for each transaction whose tf_ex is
         // 0, so transactions without end points still appear. Its column count and types must
         // match the first branch.
-        string z = "set search_path = " + strLocalSchema + "; SELECT t51.object_id txn_id,t51.object_name txn_name,t51.object_fullname txn_fullname, t51.object_type_Str txn_type,  t31.object_id obj_id,t31.object_name obj_name,t31.object_fullname obj_fullname, t31.object_type_Str obj_type,  t41.tf_ex fp_value FROM dss_objects t11, dss_links t21,cdt_objects t31,dss_transaction t41,cdt_objects t51  WHERE t11.object_type_id = 30002 AND t11.object_id = t21.previous_object_id AND t21.next_object_id = t31.object_id  and t41.object_id = t11.object_id and t41.form_id = t51.object_id and t41.tf_Ex > 0 and t21.link_type_id = 11004  union select t51.object_id,t51.object_name,t51.object_fullname, t51.object_type_Str,  0,'No End Point','No End Point','No End Point',t41.tf_ex from dss_transaction t41,cdt_objects t51  where t41.form_id = t51.object_id and t41.tf_ex = 0 order by txn_name ASC ; ";
-        DataTable dt1 = RunSelect(z, strConnectionString);
+        string strQuery = "set search_path = " + strLocalSchema + "; SELECT t51.object_id txn_id,t51.object_name txn_name,t51.object_fullname txn_fullname, t51.object_type_Str txn_type,  t31.object_id obj_id,t31.object_name obj_name,t31.object_fullname obj_fullname, t31.object_type_Str obj_type,  t41.tf_ex fp_value FROM dss_objects t11, dss_links t21,cdt_objects t31,dss_transaction t41,cdt_objects t51  WHERE t11.object_type_id = 30002 AND t11.object_id = t21.previous_object_id AND t21.next_object_id = t31.object_id  and t41.object_id = t11.object_id and t41.form_id = t51.object_id and t41.tf_Ex > 0 and t21.link_type_id = 11004  union select t51.object_id,t51.object_name,t51.object_fullname, t51.object_type_Str,  0,'No End Point','No End Point','No End Point',t41.tf_ex from dss_transaction t41,cdt_objects t51  where t41.form_id = t51.object_id and t41.tf_ex = 0 order by txn_name ASC ; ";
+        DataTable dt1 = RunSelect(strQuery, strConnectionString);
 
         return dt1;
     }
@@ -134,9 +134,9 @@ public partial class GeneralFunctions
     //method to return Data table from Check 11.1
     public DataTable DLMValidation(string strLocalSchema, string strConnectionString)
     {
-        string z = "set search_path = " + strLocalSchema + "; select proj.fullname \"Job Name\",  caller.object_name \"Caller Name\",  caller.object_fullname \"Caller Fullname\",  caller.object_type_str \"Caller Type\", lnk_type.link_type_str \"Link Type\",  called.object_name \"Called Name\",  called.object_fullname \"Called Fullname\",  called.object_type_Str \"Called Type\",  case when prop = 1 then 'Valid - Not Reviewed' when prop = 32769 then 'Valid - Reviewed' when prop = 65537 then 'Invalid - Reviewed' end \"Dynamic Link Status\"  from acc, cdt_objects caller, cdt_objects called, objfulnam proj, CTT_LINK_DECODE_TYPE lnk_type  where acc.prop != 0   and acc.idclr = caller.object_id   and acc.idcle = called.object_id   and acc.idpro = proj.idobj    and acc.acctyphi = lnk_type.link_type_hi    and acc.acctyplo = lnk_type.link_type_lo   order by proj.fullname asc ";
+        string strQuery = "set search_path = " + strLocalSchema + "; select proj.fullname \"Job Name\",  caller.object_name \"Caller Name\",  caller.object_fullname \"Caller Fullname\",  caller.object_type_str \"Caller Type\", lnk_type.link_type_str \"Link Type\",  called.object_name \"Called Name\",  called.object_fullname \"Called Fullname\",  called.object_type_Str \"Called Type\",  case when prop = 1 then 'Valid - Not Reviewed' when prop = 32769 then 'Valid - Reviewed' when prop = 65537 then 'Invalid - Reviewed' end \"Dynamic Link Status\"  from acc, cdt_objects caller, cdt_objects called, objfulnam proj, CTT_LINK_DECODE_TYPE lnk_type  where acc.prop != 0   and acc.idclr = caller.object_id   and acc.idcle = called.object_id   and acc.idpro = proj.idobj    and acc.acctyphi = lnk_type.link_type_hi    and acc.acctyplo = lnk_type.link_type_lo   order by proj.fullname asc ";
 
-        DataTable dt1 = RunSelect(z, strConnectionString);
+        DataTable dt1 = RunSelect(strQuery, strConnectionString);
         
         return dt1;
     }
@@ -145,7 +145,7 @@ public partial class GeneralFunctions
     {
         // Every snapshot filter repeats the same name subquery. If that snapshot name is not
         // unique, each comparison subquery raises an error instead of picking one.
-        string z = "set search_path = " + strCentralSchema + ";" +
+        string strQuery = "set search_path = " + strCentralSchema + ";" +
         "SELECT DISTINCT DOB.object_id Object_id," +
         "DOB.object_name Object_Name," +
         "DOB.object_full_name Object_full_name," +
@@ -162,7 +162,7 @@ public partial class GeneralFunctions
         "where snapshot_name = '" + EscapeSqlLiteral(Version) + "') AND DLO_MA.previous_object_id=(select distinct object_id from DSS_OBJECTS where OBJECT_TYPE_ID = -102) AND DOB.object_type_id = DOT.object_type_id " +
         "ORDER BY DOB.object_name DESC";
 
-        DataTable dtSHD = RunSelect(z, strConnectionString);
+        DataTable dtSHD = RunSelect(strQuery, strConnectionString);
 
         return dtSHD;
     }

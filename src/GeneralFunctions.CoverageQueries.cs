@@ -371,11 +371,11 @@ public partial class GeneralFunctions
     /// * 100) = 75. The "* 1.0" factors force decimal division; without them, integer division
     /// would give 0.
     /// </summary>
-    public DataTable GetDB2DataRentador_1Previous(string strCentralSchema, string strConnectionString)
+    public DataTable GetDB2DataRatio_1Previous(string strCentralSchema, string strConnectionString)
     {
        CheckSchemaName(strCentralSchema);
        // Despite the "Previous" name, this query has no snapshot filter, so its text is the same
-       // as GetDB2DataRentador_1.
+       // as GetDB2DataRatio_1.
        string strQuery = "set search_path = " + strCentralSchema + "; " +
        "select round(((intx.countintx * 1.0)/((notintx.countnotintx + intx.countintx) * 1.0)) * 100.0) from " +
        " (select count(t10.object_id) as countintx from dss_objects t10, dss_object_types t11 where " +
@@ -403,7 +403,7 @@ public partial class GeneralFunctions
     /// of 20 gives 40.000. Method-type keys are counted under their parent object and its type, so
     /// a class with many methods counts only once because of DISTINCT.
     /// </summary>
-    public DataTable GetCobolJavaDataRentador_1Previous(string strLocalSchema, string strConnectionString)
+    public DataTable GetCobolJavaDataRatio_1Previous(string strLocalSchema, string strConnectionString)
         {
         CheckSchemaName(strLocalSchema);
         // The LEFT JOIN plus COALESCE gives a count of 0 and 0.000 percent for types with no
@@ -742,10 +742,10 @@ public partial class GeneralFunctions
       return myDT;
 }
     /// <summary>
-    /// Same query as GetDB2DataRentador_1Previous: the whole-number percentage of SQL tables that
+    /// Same query as GetDB2DataRatio_1Previous: the whole-number percentage of SQL tables that
     /// appear in any transaction.
     /// </summary>
-    public DataTable GetDB2DataRentador_1(string strCentralSchema, string strConnectionString)
+    public DataTable GetDB2DataRatio_1(string strCentralSchema, string strConnectionString)
     {
         CheckSchemaName(strCentralSchema);
 
@@ -771,10 +771,10 @@ public partial class GeneralFunctions
     }
 
     /// <summary>
-    /// Same query as GetCobolJavaDataRentador_1Previous: per-type artifact counts, in-transaction
+    /// Same query as GetCobolJavaDataRatio_1Previous: per-type artifact counts, in-transaction
     /// counts and their percentage to 3 decimals.
     /// </summary>
-    public DataTable GetCobolJavaDataRentador_1(string strLocalSchema, string strConnectionString)
+    public DataTable GetCobolJavaDataRatio_1(string strLocalSchema, string strConnectionString)
     {
         CheckSchemaName(strLocalSchema);
         string strQuery = "set search_path = " + strLocalSchema + "; " +

@@ -26,7 +26,7 @@ using Newtonsoft.Json.Serialization;
             // 02:00:05". Each side is a single-row aggregate, so the cross join always yields
             // exactly one row, and it holds NULL when no log rows match. Both patterns match
             // anywhere in the description, so '%end%' also accepts every end variant.
-            string startTimePull = "set search_path = " + strMngtSchema + "; select to_char(B.end_time - A.start_time, 'DD HH24:mi:ss') from " +
+            string analysisTime = "set search_path = " + strMngtSchema + "; select to_char(B.end_time - A.start_time, 'DD HH24:mi:ss') from " +
  " (select " +
  " max(th.LOG_DATE) as start_time " +
  " from TASKLOG_HISTORY th " +
@@ -43,7 +43,7 @@ using Newtonsoft.Json.Serialization;
  " WHERE " +
  " tt.TASK_LABEL like '%Run analysis for%' " +
  " AND ttd.TYPE_DESCRIPTION like '%end%' ) B ";
-            DataTable dtArtifacts = RunSelect(startTimePull, strConnectionstring);
+            DataTable dtAnalysisTime = RunSelect(analysisTime, strConnectionstring);
 
 
 
@@ -175,9 +175,9 @@ using Newtonsoft.Json.Serialization;
             DataTable dtServerTime = RunSelect(serverpull, strConnectionstring);
 
 
-            if (dtArtifacts != null && dtScanTime != null && dtServerTime != null)
+            if (dtAnalysisTime != null && dtScanTime != null && dtServerTime != null)
             {
-                if (dtArtifacts.Rows.Count > 0 && dtScanTime.Rows.Count > 0 && dtServerTime.Rows.Count > 0)
+                if (dtAnalysisTime.Rows.Count > 0 && dtScanTime.Rows.Count > 0 && dtServerTime.Rows.Count > 0)
                 {
                 }
             }
@@ -191,7 +191,7 @@ using Newtonsoft.Json.Serialization;
             // matches an application in the management schema. ORDER BY 9 is positional and sorts
             // on OverwriteType, the ninth select column. Inserting a column before it changes the
             // sort key. Any cal_flags value not listed leaves Status NULL.
-            string startTimePull = "set search_path = " + strLocalSchema + ";  select   " +
+            string strQuery = "set search_path = " + strLocalSchema + ";  select   " +
  "  " +
  "	cob.object_name as \"DATA FUNCTION NAME\", " +
  "	 " +
@@ -239,10 +239,10 @@ using Newtonsoft.Json.Serialization;
  "	dtf.maintable_id = cob.object_id  " +
  "	and dtf.appli_id = app.object_id " +
  "order by 9 ASC;";
-            DataTable dtArtifacts = RunSelect(startTimePull, strConnectionstring);
+            DataTable dt = RunSelect(strQuery, strConnectionstring);
 
 
-            return dtArtifacts;
+            return dt;
         }
         public DataTable GetDataFunctionList(string strLocalSchema, string strConnectionstring)
         {
@@ -251,25 +251,25 @@ using Newtonsoft.Json.Serialization;
             // but without the application join. Its cal_flags labels differ, e.g. 128 reads
             // 'Deleted' here and 'Ignored' there. Callers comparing the two lists see different
             // Status text for the same flag.
-            string startTimePull = "set search_path = " + strLocalSchema + ";  select cob.object_name as \"DATA FUNCTION NAME\",  dtf.object_id as \"TX ID\", dtf.maintable_id as \"LOCAL ID\",   cob.object_fullname as \"TX FULL NAME\", cob.object_type_str as \"TX OBJECT TYPE\",dtf.DET as DET, dtf.RET as RET,  case dtf.isinternal when 0 then 'EIF' when 1 then 'ILF'   END as DefaultType,  case dtf.user_isinternal when 0 then 'EIF' when 1 then 'ILF' END as OverwriteType,  dtf.ilf_ex as DefaultFPValue,dtf.user_fp_value as OverwriteFPValue,   case dtf.cal_flags when 0 then 'STD' when 2 then 'Root' when 4 then 'Child' when 4 then 'Child' when 8 then 'Deleted' when 10 then 'Root and Deleted'  when 128   then 'Deleted' when 136 then 'Root and Deleted' when 138 then 'Child and Deleted' when 256 then 'Root and Ignored'    when 258 then 'Child and Ignored' END as Status    from dss_datafunction dtf, cdt_objects cob where dtf.maintable_id = cob.object_id  order by 9 ASC;";
-            DataTable dtArtifacts = RunSelect(startTimePull, strConnectionstring);
+            string strQuery = "set search_path = " + strLocalSchema + ";  select cob.object_name as \"DATA FUNCTION NAME\",  dtf.object_id as \"TX ID\", dtf.maintable_id as \"LOCAL ID\",   cob.object_fullname as \"TX FULL NAME\", cob.object_type_str as \"TX OBJECT TYPE\",dtf.DET as DET, dtf.RET as RET,  case dtf.isinternal when 0 then 'EIF' when 1 then 'ILF'   END as DefaultType,  case dtf.user_isinternal when 0 then 'EIF' when 1 then 'ILF' END as OverwriteType,  dtf.ilf_ex as DefaultFPValue,dtf.user_fp_value as OverwriteFPValue,   case dtf.cal_flags when 0 then 'STD' when 2 then 'Root' when 4 then 'Child' when 4 then 'Child' when 8 then 'Deleted' when 10 then 'Root and Deleted'  when 128   then 'Deleted' when 136 then 'Root and Deleted' when 138 then 'Child and Deleted' when 256 then 'Root and Ignored'    when 258 then 'Child and Ignored' END as Status    from dss_datafunction dtf, cdt_objects cob where dtf.maintable_id = cob.object_id  order by 9 ASC;";
+            DataTable dt = RunSelect(strQuery, strConnectionstring);
 
 
-            return dtArtifacts;
+            return dt;
         }
         public DataTable ListOfEndPoints(string strLocalSchema, string strConnectionstring, string strCurrVersion, string strPrevVersion)
         {
             // Each row is one program, with "used" holding how many transaction-detail rows
             // reference it; GROUP BY 2..6 are the positional select columns after the count.
             // lower() makes the type match case-insensitive. ORDER BY 4 sorts on object_fullname.
-            string startTimePull = "set search_path = " + strLocalSchema + "; select count(1) as used, dtd.child_id, obj.object_name, obj.object_fullname, " +
+            string strQuery = "set search_path = " + strLocalSchema + "; select count(1) as used, dtd.child_id, obj.object_name, obj.object_fullname, " +
                 " obj.object_type_str, obj.object_language_name from dss_transactiondetails dtd, cdt_objects obj " +
                 " where dtd.childtype in (5, 6 ,7) and dtd.child_id = obj.object_id and lower(object_type_str) like '%cobol program%' group by 2,3,4,5,6 " +
                 " order by 4;";
-            DataTable dtArtifacts = RunSelect(startTimePull, strConnectionstring);
+            DataTable dt = RunSelect(strQuery, strConnectionstring);
 
 
-            return dtArtifacts;
+            return dt;
         }
         /// <summary>
         /// The local schema is named explicitly because search_path is set only to the central
@@ -281,7 +281,7 @@ using Newtonsoft.Json.Serialization;
             // strCurrVersion. No snapshot with that name gives an empty result. More than one
             // makes PostgreSQL reject the scalar subquery. DISTINCT removes repeats that arise
             // when one object has several qualifying links.
-            string startTimePull = "set search_path = " + strCentralSchema + "; select " +
+            string strQuery = "set search_path = " + strCentralSchema + "; select " +
                                     "	distinct case " +
                                     "		when t1.metric_id = 10302 then 'Txn Added' " +
                                     "		when t1.metric_id = 10312 then 'Txn Modified' " +
@@ -322,10 +322,10 @@ using Newtonsoft.Json.Serialization;
                                     "	and t4.next_object_id = t5.object_id          " +
                                     "	and t5.object_type_id = t6.object_type_id    " +
                                     "	and t5.object_id = t7.object_id   ";
-            DataTable dtArtifacts = RunSelect(startTimePull, strConnectionstring);
+            DataTable dt = RunSelect(strQuery, strConnectionstring);
 
 
-            return dtArtifacts;
+            return dt;
         }
         public DataTable GetEFPTransactionsNew(string strCentralSchema, string strConnectionstring)
         {
@@ -333,7 +333,7 @@ using Newtonsoft.Json.Serialization;
             // snapshot is the highest snapshot_id rather than one chosen by name. The embedded \n
             // only affects how the statement text reads in logs; PostgreSQL treats it as
             // whitespace.
-            string startTimePull = "set search_path = " + strCentralSchema + "; select distinct case when t1.metric_id = 10302 then 'Txn Added'  " +
+            string strQuery = "set search_path = " + strCentralSchema + "; select distinct case when t1.metric_id = 10302 then 'Txn Added'  " +
                         "     when t1.metric_id = 10312 then 'Txn Modified' " +
                         "                when t1.metric_id = 10322 then 'Txn Deleted' " +
                         "                            when t1.metric_id = 10301 then 'Data Added' " +
@@ -361,10 +361,10 @@ using Newtonsoft.Json.Serialization;
                         " and t5.object_type_id = t6.object_type_id   \n" +
                         " and t5.object_id = t7.object_id  ";
 
-            DataTable dtArtifacts = RunSelect(startTimePull, strConnectionstring);
+            DataTable dt = RunSelect(strQuery, strConnectionstring);
 
 
-            return dtArtifacts;
+            return dt;
         }
 
 
@@ -372,7 +372,7 @@ using Newtonsoft.Json.Serialization;
         {
             // Uses the highest snapshot_id and has no translation-table join, so no local id is
             // returned. The label CASE has no alias, so callers must read that column by position.
-            string startTimePull = "set search_path = " + strCentralSchema + "; select distinct " +
+            string strQuery = "set search_path = " + strCentralSchema + "; select distinct " +
                                     "t1.metric_id,  " +
                                     "     case when t1.metric_id = 10302 then 'Txn Added'  " +
                                     "     when t1.metric_id = 10312 then 'Txn Modified' " +
@@ -399,10 +399,10 @@ using Newtonsoft.Json.Serialization;
                                 "and t4.link_type_id in (11000, 11002)    " +
                                 "and t4.next_object_id = t5.object_id  " +
                                 "and t5.object_type_id = t6.object_type_id ";
-            DataTable dtArtifacts = RunSelect(startTimePull, strConnectionstring);
+            DataTable dt = RunSelect(strQuery, strConnectionstring);
 
 
-            return dtArtifacts;
+            return dt;
         }
 
         /// <summary>
@@ -416,7 +416,7 @@ using Newtonsoft.Json.Serialization;
             // both must belong to the same snapshot. The unaliased count column is the number of
             // transaction-detail rows in the local schema whose child maps to this central object.
             // 0 means no transaction uses it.
-            string startTimePull = "set search_path = " + strCentralSchema + "; select" +
+            string strQuery = "set search_path = " + strCentralSchema + "; select" +
                                     " distinct cs1.object_id as \"CENTRAL ID\" , t7.site_object_id as \"LOCAL_ID\", o.object_full_name, ot.object_type_name,  " +
                                     "case when cs1.change_type  = 1 then 'Added' " +
                                     "                when cs1.change_type  = 2 then 'Deleted'  " +
@@ -482,10 +482,10 @@ using Newtonsoft.Json.Serialization;
                                     "and cs1.object_id = t7.object_id " +
                                     " " +
                                     "";
-            DataTable dtArtifacts = RunSelect(startTimePull, strConnectionstring);
+            DataTable dt = RunSelect(strQuery, strConnectionstring);
 
 
-            return dtArtifacts;
+            return dt;
         }
 
         /// <summary>
@@ -496,7 +496,7 @@ using Newtonsoft.Json.Serialization;
             // No set search_path is issued here, so the unqualified central tables resolve against
             // whatever search_path the connection already has. The snapshot is the highest
             // snapshot_id.
-            string startTimePull = "select distinct cs1.object_id, o.object_name, o.object_full_name, ot.object_type_name, " +
+            string strQuery = "select distinct cs1.object_id, o.object_name, o.object_full_name, ot.object_type_name, " +
             "(case  " +
             " when cs1.change_type = 1 then 'ADDED' " +
             " when cs1.change_type = 2 then 'DELETED' " +
@@ -543,8 +543,8 @@ using Newtonsoft.Json.Serialization;
             "AND cs1.SNAPSHOT_ID = (select max(snapshot_id) from dss_snapshots)  " +
             "and o.object_type_id = ot.object_type_id AND cs1.CHANGE_TYPE IN(1, 2, 3) ";
 
-            DataTable dtArtifacts = RunSelect(startTimePull, strConnectionstring);
-            return dtArtifacts;
+            DataTable dt = RunSelect(strQuery, strConnectionstring);
+            return dt;
 
         }
 
@@ -559,7 +559,7 @@ using Newtonsoft.Json.Serialization;
             // one's local parent (cdt), and tt2/o2 map that parent back to its central id. An
             // object without a translated parent is dropped by the inner joins. ORDER BY 2 sorts
             // on the container's CENTRAL ID.
-            string startTimePull = "select distinct" +
+            string strQuery = "select distinct" +
                       " cs1.object_id as \"TX ID\", o2.object_id \"CENTRAL ID\" ,o.object_full_name, cdt.object_fullname container_fullname, o.object_type_id, " +
                       " ot.object_type_name,cdt.object_type_str container_object_type,  " +
                       "  (case when cs1.change_type = 1 then 'Added'  " +
@@ -625,10 +625,10 @@ using Newtonsoft.Json.Serialization;
             "  and o2.object_id = tt2.object_id and tt2.site_object_id = cdt.object_id " +
             "  " +
             " order by 2";
-            DataTable dtArtifacts = RunSelect(startTimePull, strConnectionstring);
+            DataTable dt = RunSelect(strQuery, strConnectionstring);
 
 
-            return dtArtifacts;
+            return dt;
         }
 
         private static string EscapeLiteral(string value)

@@ -17,7 +17,7 @@ using System.Xml.XPath;
 
 public partial class GeneralFunctions
 {
-    SqlConnection objSQLCOnnect = new SqlConnection();
+    SqlConnection objSQLConnect = new SqlConnection();
     int intPropertId = 0;
 
 
@@ -149,12 +149,12 @@ public partial class GeneralFunctions
     {
         File.Move(sourceFileName, destFileName);
     }
-    public string GetFileExtenstion(string fullFileName)
+    public string GetFileExtension(string fullFileName)
     {
         string fileName = fullFileName.Split('.')[0].ToString();
-        string fileExtenstion = Path.GetExtension(fullFileName).TrimStart('.');
+        string fileExtension = Path.GetExtension(fullFileName).TrimStart('.');
 
-        return fileExtenstion;
+        return fileExtension;
     }
 
     public string CreateFileName(string fileName)
@@ -247,11 +247,11 @@ public partial class GeneralFunctions
         return Encoding.UTF8.GetString(buffer.ToArray());
     }
 
-    public bool CheckGroupPages(int intPageID, System.Collections.ArrayList arySecreenGroup)
+    public bool CheckGroupPages(int intPageID, System.Collections.ArrayList aryScreenGroup)
     {
         String str = intPageID.ToString();
 
-        if (arySecreenGroup.Contains(str))
+        if (aryScreenGroup.Contains(str))
         {
             return true;
         }
@@ -306,7 +306,7 @@ public partial class GeneralFunctions
         {
             SqlDataAdapter da = new SqlDataAdapter();
             cmd.CommandType = CommandType.Text;
-            cmd.Connection = objSQLCOnnect;
+            cmd.Connection = objSQLConnect;
             da.SelectCommand = cmd;
             da.Fill(dt);
         }
@@ -319,7 +319,7 @@ public partial class GeneralFunctions
 
     protected void CloseDB()
     {
-        objSQLCOnnect.Close();
+        objSQLConnect.Close();
     }
 
     public bool CheckIfStatusRecordAvailable(int intAppId)
@@ -340,57 +340,34 @@ public partial class GeneralFunctions
 
     public int RunInsert_APP_COMPARE(string strQuery, string strConnectionString, params NpgsqlParameter[] parameters)
     {
-        try
-        {
-            string strConn = strConnectionString;
-            using NpgsqlConnection dbconn = new NpgsqlConnection(strConn);
-            dbconn.Open();
-            using NpgsqlCommand inserthd = new NpgsqlCommand(strQuery, dbconn);
-            inserthd.CommandTimeout = 600000;
-            inserthd.Parameters.AddRange(parameters);
+        using NpgsqlConnection dbconn = new NpgsqlConnection(strConnectionString);
+        dbconn.Open();
+        using NpgsqlCommand inserthd = new NpgsqlCommand(strQuery, dbconn);
+        inserthd.CommandTimeout = 600000;
+        inserthd.Parameters.AddRange(parameters);
 
-            int intRowsAffected = inserthd.ExecuteNonQuery();
+        int intRowsAffected = inserthd.ExecuteNonQuery();
 
-            dbconn.Close();
-            inserthd.Dispose();
-            dbconn.Dispose();
-            NpgsqlConnection.ClearPool(dbconn);
-            return intRowsAffected;
-        }
-        catch (Exception)
-        {
-            throw;
-        }
+        dbconn.Close();
+        NpgsqlConnection.ClearPool(dbconn);
+        return intRowsAffected;
     }
 
     public DataTable RunSelect(string strQuery, string strConnectionString, params NpgsqlParameter[] parameters)
     {
-        string strConn = "";
-        try
-        {
-            strConn = strConnectionString;
-            using NpgsqlConnection dbconn = new NpgsqlConnection(strConn);
-            dbconn.Open();
-            string strSql = strQuery;
-            using NpgsqlCommand inserthd = new NpgsqlCommand(strSql, dbconn);
-            inserthd.CommandTimeout = 6000000;
-            inserthd.Parameters.AddRange(parameters);
-            
-            using NpgsqlDataReader drslt = inserthd.ExecuteReader();
+        using NpgsqlConnection dbconn = new NpgsqlConnection(strConnectionString);
+        dbconn.Open();
+        using NpgsqlCommand cmd = new NpgsqlCommand(strQuery, dbconn);
+        cmd.CommandTimeout = 6000000;
+        cmd.Parameters.AddRange(parameters);
+        
+        using NpgsqlDataReader drslt = cmd.ExecuteReader();
 
-            DataTable dt13 = new DataTable();
-            dt13.Load(drslt);
-            dbconn.Close();
-            drslt.Dispose();
-            inserthd.Dispose();
-            dbconn.Dispose();
-            NpgsqlConnection.ClearPool(dbconn);
-            return dt13;
-        }
-        catch (Exception)
-        {
-            throw;
-        }
+        DataTable dt = new DataTable();
+        dt.Load(drslt);
+        dbconn.Close();
+        NpgsqlConnection.ClearPool(dbconn);
+        return dt;
     }
 
     public void CreateNewTablesREPORT_TRANS_INFOIfDoNotExist(string strCentralSchema, string strConnectionString)
