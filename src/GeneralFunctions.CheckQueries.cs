@@ -215,23 +215,21 @@ public partial class GeneralFunctions
 
         // First() throws when x has no descendant elements, so an empty document cannot be
         // converted.
-        var firstRow = x.Descendants().Select(p => p).First();
+        var firstRow = x.Descendants().First();
         foreach (var n in firstRow.Descendants())
         {
-            var realNode = n;
             // Adding a second column with the same name throws, so the template row must not
             // repeat a child name at any depth.
-            dt.Columns.Add(new DataColumn(realNode.Name.ToString(), typeof(string)));
+            dt.Columns.Add(new DataColumn(n.Name.ToString(), typeof(string)));
         }
 
-        var rowNodes = x.Descendants(firstRow.Name.ToString()).Select(p => p);
+        var rowNodes = x.Descendants(firstRow.Name.ToString());
         foreach (var o in rowNodes)
         {
-            var realNode = o;
             var row = dt.NewRow();
             // Descendants() walks every level, not only direct children. A row element whose
             // descendant name has no matching column makes the row indexer throw.
-            foreach (var n in realNode.Descendants())
+            foreach (var n in o.Descendants())
             {
                 row[n.Name.ToString()] = n.Value;
             }

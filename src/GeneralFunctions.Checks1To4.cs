@@ -204,8 +204,7 @@ public partial class GeneralFunctions
                         // Share of dynamic links still valid but not reviewed, out of all links
                         // with a nonzero prop. If ct3 is 0, the percentage stays 0 and Green
                         // follows, which also keeps ct from being a divisor when it is 0.
-                        double rpercent = 100.00 * ct3 / ct;
-                        percent = rpercent;
+                        percent = 100.00 * ct3 / ct;
                     }
 
                     int decbfg = 0;

@@ -75,12 +75,12 @@ public partial class GeneralFunctions
                         sb.Append("Current DB`s-<br> ");
                         for (int i = 0; i < list1.Count(); i++)
                         {
-                            sb.Append(list1[i].ToString()+ ", ");
+                            sb.Append(list1[i]+ ", ");
                         }
                         sb.Append("<br>Previous DB`s-<br> ");
                         for (int i = 0; i < list2.Count(); i++)
                         {
-                            sb.Append(list2[i].ToString() + ", ");
+                            sb.Append(list2[i] + ", ");
                         }
                         if (list3.Count() == 0 && list4.Count() == 0)
                         {
@@ -448,11 +448,11 @@ public partial class GeneralFunctions
                         // Names and values are written as escaped JSON strings. Every value becomes
                         // a JSON string, including numbers and DBNull, which turns into an empty
                         // string.
-                        JSONString.Append(JsonConvert.ToString(table.Columns[j].ColumnName.ToString()) + ":" + JsonConvert.ToString(table.Rows[i][j].ToString()) + ",");
+                        JSONString.Append(JsonConvert.ToString(table.Columns[j].ColumnName) + ":" + JsonConvert.ToString(table.Rows[i][j].ToString()) + ",");
                     }
                     else if (j == table.Columns.Count - 1)
                     {
-                        JSONString.Append(JsonConvert.ToString(table.Columns[j].ColumnName.ToString()) + ":" + JsonConvert.ToString(table.Rows[i][j].ToString()));
+                        JSONString.Append(JsonConvert.ToString(table.Columns[j].ColumnName) + ":" + JsonConvert.ToString(table.Rows[i][j].ToString()));
                     }
                 }
                 if (i == table.Rows.Count - 1)
@@ -589,7 +589,7 @@ public partial class GeneralFunctions
                         string strResult = "# DF: " + ttcount + " <br> # Tables: " + tcount;
                         // The average is the number of data function points per table. Example: 70
                         // points over 10 tables gives 7.0, which is Amber.
-                        float avgcount = (float)Math.Round((double)((double)ttcount / (double)tcount), 4);
+                        float avgcount = (float)Math.Round((double)ttcount / tcount, 4);
                         int lowerbound = 0, upperbound = 6, amberLower = 6;
                         int amberupper = 8, redLower = 8;
                         string strColor = "";

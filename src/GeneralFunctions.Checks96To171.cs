@@ -920,7 +920,7 @@ Message:
             else
                 return "";
         }
-        catch (Exception Ex)
+        catch (Exception)
         {
             return "";
         }
@@ -934,13 +934,12 @@ Message:
     public string DownloadContent(string pUrl, string mimeType)
     {
         string html = string.Empty;
-        string url = pUrl;
         try
         {
             using (WebClient client = new WebClient())
             {
 
-                html = client.DownloadString(url);
+                html = client.DownloadString(pUrl);
             }
         }
         catch (System.Exception ex)
@@ -955,9 +954,8 @@ Message:
     /// </summary>
     private string CreateBasicAuthenticationCredentials(string userName, string password)
     {
-        string authenticationString = string.Empty;
         string credentials = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(String.Format("{0}:{1}", userName, password)));
-        authenticationString = String.Format("Basic {0}", credentials);
+        string authenticationString = String.Format("Basic {0}", credentials);
         return authenticationString;
     }
 

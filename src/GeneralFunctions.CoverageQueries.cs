@@ -185,9 +185,7 @@ public partial class GeneralFunctions
 
 
 
-          // The empty DataTable is replaced right away by whatever RunSelect returns.
-          DataTable myDT = new DataTable();
-        myDT = RunSelect(strQuery, strConnectionstring);
+          DataTable myDT = RunSelect(strQuery, strConnectionstring);
         return myDT;
 }
 
@@ -209,8 +207,7 @@ public partial class GeneralFunctions
         " and t10.object_id  not in ( select t2.object_id from REPORT_TRANS_NODE_INFO t1, dss_objects t2, dss_object_types t3 where " +
         " t1.node_id = t2.object_id and t2.object_type_id = t3.object_type_id and t3.object_type_name = 'SQL Table' ) order by 3) " ;
 
-        DataTable myDT = new DataTable();
-        myDT = RunSelect(strQuery, strConnectionstring);
+        DataTable myDT = RunSelect(strQuery, strConnectionstring);
         return myDT;
     }
 
@@ -228,8 +225,7 @@ public partial class GeneralFunctions
         " and t10.object_id  in ( select t2.object_id from REPORT_TRANS_NODE_INFO t1, dss_objects t2, dss_object_types t3 where " +
         " t1.node_id = t2.object_id and t2.object_type_id = t3.object_type_id and t3.object_type_name = 'SQL Table' ) order by 3)";
 
-        DataTable myDT = new DataTable();
-        myDT = RunSelect(strQuery, strConnectionstring);
+        DataTable myDT = RunSelect(strQuery, strConnectionstring);
         return myDT;
     }
 
@@ -270,8 +266,7 @@ public partial class GeneralFunctions
 
 
 
-    DataTable myDT = new DataTable();
-    myDT = RunSelect(strQuery, strConnectionString);
+    DataTable myDT = RunSelect(strQuery, strConnectionString);
     return myDT;
 }
 
@@ -307,8 +302,7 @@ public partial class GeneralFunctions
 "             and t3.object_type_name in ('Cobol Program', 'Java Method', 'Java Class')";
 
 
-    DataTable myDT = new DataTable();
-    myDT = RunSelect(strQuery, strConnectionString);
+    DataTable myDT = RunSelect(strQuery, strConnectionString);
     return myDT;
 }
 
@@ -335,8 +329,7 @@ public partial class GeneralFunctions
       "  \tgroup by t1.object_id , t1.object_name, t1.object_fullname, t1.object_type_str";
 
 
-    DataTable myDT = new DataTable();
-    myDT = RunSelect(strQuery, strConnectionString);
+    DataTable myDT = RunSelect(strQuery, strConnectionString);
     return myDT;
 }
 
@@ -360,8 +353,7 @@ public partial class GeneralFunctions
       "                      o1.object_fullname not like '%Unknown%' ";
 
 
-    DataTable myDT = new DataTable();
-    myDT = RunSelect(strQuery, strConnectionString);
+    DataTable myDT = RunSelect(strQuery, strConnectionString);
     return myDT;
 }
 
@@ -392,8 +384,7 @@ public partial class GeneralFunctions
        " and t3.object_type_name = 'SQL Table' " +
        " )) as notintx ";
 
-        DataTable myDT = new DataTable();
-    myDT = RunSelect(strQuery, strConnectionString);
+        DataTable myDT = RunSelect(strQuery, strConnectionString);
     return myDT;
 }
 
@@ -455,8 +446,7 @@ public partial class GeneralFunctions
         "ALL_ARTI.artifact_type = 'Java Class' or ALL_ARTI.artifact_type = 'SQL Table'); ";
 
 
-        DataTable myDT = new DataTable();
-        myDT = RunSelect(strQuery, strConnectionString);
+        DataTable myDT = RunSelect(strQuery, strConnectionString);
         return myDT;
     }
 
@@ -491,8 +481,7 @@ public partial class GeneralFunctions
       " and dtr.cal_flags not in (  8, 10, 126, 128,136, 138, 256, 258 )   " +
       "    ) as TOTAL ";
 
-    DataTable myDT = new DataTable();
-    myDT = RunSelect(strQuery, strConnectionString);
+    DataTable myDT = RunSelect(strQuery, strConnectionString);
     return myDT;
 }
 
@@ -524,8 +513,7 @@ public partial class GeneralFunctions
 
 
 
-    DataTable myDT = new DataTable();
-    myDT = RunSelect(strQuery, strConnectionString);
+    DataTable myDT = RunSelect(strQuery, strConnectionString);
     return myDT;
 }
 
@@ -619,8 +607,7 @@ public partial class GeneralFunctions
 "   ";
 
 
-    DataTable myDT = new DataTable();
-    myDT = RunSelect(strQuery, strConnectionString);
+    DataTable myDT = RunSelect(strQuery, strConnectionString);
     return myDT;
 }
 
@@ -699,8 +686,7 @@ public partial class GeneralFunctions
       "and cdt.object_id = ctt.parent_id " +
       "and o2.object_id = tt2.object_id and tt2.site_object_id = cdt.object_id; ";
 
-    DataTable myDT = new DataTable();
-    myDT = RunSelect(strQuery, strConnectionString);
+    DataTable myDT = RunSelect(strQuery, strConnectionString);
     return myDT;
 }
 
@@ -712,8 +698,7 @@ public partial class GeneralFunctions
     CheckSchemaName(strCentralSchema);
 
     string strQuery = "set search_path = " + strCentralSchema + "; " + "select count(*) from efp_tran_exclusion";
-    DataTable myDT = new DataTable();
-    myDT = RunSelect(strQuery, strConnectionString);
+    DataTable myDT = RunSelect(strQuery, strConnectionString);
     return myDT;
 }
 
@@ -737,8 +722,7 @@ public partial class GeneralFunctions
       " Left Outer Join CSV_QUANTITY_VAL QV01 On QV01.CONTEXT_ID = PT.MODULE_ID And QV01.SNAPSHOT_ID = PT.SNAPSHOT_ID And QV01.MEASURE_ID = 10151 " +
       " Where  " +
       " PT.SNAPSHOT_ID = (select max(snapshot_id) from dss_snapshots where snapshot_id not in ((select max(snapshot_id) from dss_snapshots) ))";
-      DataTable myDT = new DataTable();
-      myDT = RunSelect(strQuery, strConnectionString);
+      DataTable myDT = RunSelect(strQuery, strConnectionString);
       return myDT;
 }
     /// <summary>
@@ -765,8 +749,7 @@ public partial class GeneralFunctions
         " and t3.object_type_name = 'SQL Table' " +
         " )) as notintx ";
 
-        DataTable myDT = new DataTable();
-        myDT = RunSelect(strQuery, strConnectionString);
+        DataTable myDT = RunSelect(strQuery, strConnectionString);
         return myDT;
     }
 
@@ -821,8 +804,7 @@ public partial class GeneralFunctions
         "where (ALL_ARTI.artifact_type = 'Cobol Program' or " +
         "ALL_ARTI.artifact_type = 'Java Class' or ALL_ARTI.artifact_type = 'SQL Table'); ";
 
-        DataTable myDT = new DataTable();
-        myDT = RunSelect(strQuery, strConnectionString);
+        DataTable myDT = RunSelect(strQuery, strConnectionString);
         return myDT;
     }
 
@@ -851,8 +833,7 @@ public partial class GeneralFunctions
       " and dtr.cal_flags not in (  8, 10, 126, 128,136, 138, 256, 258 )   " +
       "    ) as TOTAL ";
 
-    DataTable myDT = new DataTable();
-    myDT = RunSelect(strQuery, strConnectionString);
+    DataTable myDT = RunSelect(strQuery, strConnectionString);
     return myDT;
 }
 
@@ -880,8 +861,7 @@ public partial class GeneralFunctions
       "      )";
 
 
-    DataTable myDT = new DataTable();
-    myDT = RunSelect(strQuery, strConnectionString);
+    DataTable myDT = RunSelect(strQuery, strConnectionString);
     return myDT;
 }
 }

@@ -30,7 +30,7 @@ public partial class GeneralFunctions
         string[] arrResult = strResults.Split(';');
         if (arrResult.Length > 2)
         {
-            if (arrResult[2].ToString().Trim().ToLower() == "red" || arrResult[2].ToString().Trim().ToLower() == "amber")
+            if (arrResult[2].Trim().ToLower() == "red" || arrResult[2].Trim().ToLower() == "amber")
                 return "NO GO";
             else
                 return "GO";
@@ -71,8 +71,6 @@ public partial class GeneralFunctions
     {
         DataTable dtLogCast = new DataTable("dtCastLog");
 
-        string[] arrLogCast = null;
-
         string[] strDataAllArr = System.IO.File.ReadAllLines(fileName);
 
         dtLogCast.Columns.Add("Timestamp");
@@ -91,7 +89,7 @@ public partial class GeneralFunctions
         for (int i = 0; i < strDataAllArr.Count(); i++)
         {
             DataRow row = dtLogCast.NewRow();
-            row[0] = strDataAllArr[i].ToString().Replace('\a', '\0');//replace a bell(0x07) by \0, \0 should replace in a code, and not saved in DB
+            row[0] = strDataAllArr[i].Replace('\a', '\0');//replace a bell(0x07) by \0, \0 should replace in a code, and not saved in DB
 
             dtLogCast.Rows.Add(row);
         }
@@ -151,7 +149,6 @@ public partial class GeneralFunctions
     }
     public string GetFileExtension(string fullFileName)
     {
-        string fileName = fullFileName.Split('.')[0].ToString();
         string fileExtension = Path.GetExtension(fullFileName).TrimStart('.');
 
         return fileExtension;
@@ -392,7 +389,7 @@ public partial class GeneralFunctions
                                     " SNAPSHOT_ID int" +
                                 " ) ;";
 
-            DataTable dtCreateTable = RunSelect(insertSql, strConnectionString);
+            RunSelect(insertSql, strConnectionString);
 
         }
     }
@@ -420,7 +417,7 @@ public partial class GeneralFunctions
                                     " EXCLUDED int ," +
                                     " SNAPSHOT_ID int" +
                                 ");";
-            DataTable dtCreateTable = RunSelect(insertSql, strConnectionString);
+            RunSelect(insertSql, strConnectionString);
         }
     }
 
@@ -507,18 +504,18 @@ public partial class GeneralFunctions
   "    LANGUAGE 'plpgsql' " +
   "    ; "); //end of create function
 
-        DataTable dtCreateFunction = RunSelect(sqltoRun, strConnectionString);
+        RunSelect(sqltoRun, strConnectionString);
         
     }
     public void DeleteAllRowsOfTheNewTables(string strCentralSchema, string strConnectionString)
     {
         string strSql = "set search_path = " + strCentralSchema + "; delete from REPORT_TRANS_INFO; delete from REPORT_TRANS_NODE_INFO;";
-        DataTable dtDeleteRows = RunSelect(strSql, strConnectionString);
+        RunSelect(strSql, strConnectionString);
     }
     public void RunTheFunctionToPopulateTables(string strCentralSchema, string strConnectionString, string strCurrVersion)
     {
         string strSql = "set search_path = " + strCentralSchema + ";select REPORT_TRANS_INFO((select snapshot_id from dss_snapshots where snapshot_name = '" + (strCurrVersion ?? "").Replace("'", "''") + "'), -1);";
-        DataTable dtInsertValues = RunSelect(strSql, strConnectionString);
+        RunSelect(strSql, strConnectionString);
     }
 
     public string GetSnapshotName(string strCentralSchema, string strConnectionString)

@@ -31,11 +31,11 @@ namespace RescanValidations
 System.Collections.ArrayList();
 
                 //creating connectionstring to talk with postgres
-                string strPostgres = args[0].ToString();
-                string strPort = args[1].ToString();
-                string strUserName = args[2].ToString();
-                string strPassword = args[3].ToString();
-                string strInputPostgres = args[4].ToString();
+                string strPostgres = args[0];
+                string strPort = args[1];
+                string strUserName = args[2];
+                string strPassword = args[3];
+                string strInputPostgres = args[4];
 
                 // Always connects to the database named postgres; the schema prefix selects which
                 // schemas are read.
@@ -64,8 +64,7 @@ System.Collections.ArrayList();
                 // identifier; lower-casing matches how PostgreSQL folds unquoted names. Rows come
                 // newest first, so row 0 is the current snapshot and row 1 the previous one.
                 strSQL = "set search_path = \"" + (strInputPostgres + "_central").ToLowerInvariant().Replace("\"", "\"\"") + "\"; select * from dss_snapshots order by snapshot_id desc";
-                DataTable dtRescanSnapshots = null;
-                dtRescanSnapshots = objGeneralFunctions.RunSelect(strSQL, strConnectionString);
+                DataTable dtRescanSnapshots = objGeneralFunctions.RunSelect(strSQL, strConnectionString);
 
                 if (dtRescanSnapshots.Rows.Count > 0)
                 {
