@@ -18,7 +18,7 @@ using System.Xml.XPath;
 public partial class GeneralFunctions
 {
     SqlConnection objSQLConnect = new SqlConnection();
-    int intPropertId = 0;
+    int intPropertyId = 0;
 
 
     public GeneralFunctions()
@@ -259,8 +259,8 @@ public partial class GeneralFunctions
     public string GetTypesTechnology(int intTypeId)
     {
 
-        string strSQl = "select TypeName from tblTypes where TypeId=" + intTypeId;
-        SqlCommand cmd = new SqlCommand(strSQl);
+        string strSQL = "select TypeName from tblTypes where TypeId=" + intTypeId;
+        SqlCommand cmd = new SqlCommand(strSQL);
         cmd.CommandType = CommandType.StoredProcedure;
         DataTable dtTypeName = GetData(cmd);
 
