@@ -2,18 +2,18 @@ namespace RescanValidations.Tests;
 
 public class StandInRun
 {
-    public ProgramRun Run { get; } = StandIn.Run("jobs");
+    public ProgramRun Run { get; } = StandIn.Run("shipped");
 }
 
 /// <summary>
 /// The program run once against the stand-in as it ships: every check computes its line from the
 /// stand-in's rows, and the verdict follows the colours.
 /// </summary>
-public class JobTests : IClassFixture<StandInRun>
+public class ProgramTests : IClassFixture<StandInRun>
 {
     readonly ProgramRun run;
 
-    public JobTests(StandInRun standIn)
+    public ProgramTests(StandInRun standIn)
     {
         run = standIn.Run;
     }
