@@ -22,7 +22,7 @@ public partial class GeneralFunctions
         return dt;
     }
 
-    public DataTable Check4Query2Current2(string strLocalSchema, string strConnectionString, string strPrevVersion, string strValidExtns, string strIgnoredExtns)
+    public DataTable Check4Query2Previous2(string strLocalSchema, string strConnectionString, string strPrevVersion, string strValidExtns, string strIgnoredExtns)
     {
         string qry = "set search_path = " + strLocalSchema + "; "
         + "select SUM(NULLIF(v2_lines, '')::int) as totalv1 from app_compare "

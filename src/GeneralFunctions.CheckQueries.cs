@@ -474,7 +474,7 @@ public partial class GeneralFunctions
         return dt;
     }
 
-    public DataTable Check4Query2Current(string strLocalSchema, string strConnectionString, string strPrevVersion)
+    public DataTable Check4Query2Previous(string strLocalSchema, string strConnectionString, string strPrevVersion)
     {
         strLocalSchema = QuoteIdentifier(strLocalSchema);
         strPrevVersion = EscapeSqlLiteral(strPrevVersion);
