@@ -732,7 +732,7 @@ public partial class GeneralFunctions
                         // A previous score of 0 makes this Infinity or NaN. Math.Abs(NaN) < 5 is
                         // false, so NaN rates Red.
                         double PChange = 100.00 * currentscoreDouble / previousscoreDouble - 100.00;
-                        Double DifferenceScore = System.Convert.ToDouble(PChange);
+                        Double DifferenceScore = PChange;
                         string DifferenceScoreString = DifferenceScore.ToString();
                         Int32 DifferenceScore1Length = DifferenceScoreString.Length;
                         if (DifferenceScoreString[0].ToString() == "-")
@@ -797,7 +797,7 @@ public partial class GeneralFunctions
                         // This uses the same formula as the other contribution checks. Only the
                         // metric id passed to the query differs.
                         double PChange = 100.00 * currentscoreDouble / previousscoreDouble - 100.00;
-                        Double DifferenceScore = System.Convert.ToDouble(PChange);
+                        Double DifferenceScore = PChange;
                         string DifferenceScoreString = DifferenceScore.ToString();
                         Int32 DifferenceScore1Length = DifferenceScoreString.Length;
                         if (DifferenceScoreString[0].ToString() == "-")
@@ -859,7 +859,7 @@ public partial class GeneralFunctions
                         // A previous score of 0 makes this Infinity or NaN. Math.Abs(NaN) < 5 is
                         // false, so NaN rates Red.
                         double PChange = 100.00 * currentscoreDouble / previousscoreDouble - 100.00;
-                        Double DifferenceScore = System.Convert.ToDouble(PChange);
+                        Double DifferenceScore = PChange;
                         string DifferenceScoreString = DifferenceScore.ToString();
                         Int32 DifferenceScore1Length = DifferenceScoreString.Length;
                         if (DifferenceScoreString[0].ToString() == "-")
@@ -921,7 +921,7 @@ public partial class GeneralFunctions
                         // A previous score of 0 makes this Infinity or NaN. Math.Abs(NaN) < 5 is
                         // false, so NaN rates Red.
                         double PChange = 100.00 * currentscoreDouble / previousscoreDouble - 100.00;
-                        Double DifferenceScore = System.Convert.ToDouble(PChange);
+                        Double DifferenceScore = PChange;
                         string DifferenceScoreString = DifferenceScore.ToString();
                         Int32 DifferenceScore1Length = DifferenceScoreString.Length;
                         if (DifferenceScoreString[0].ToString() == "-")
@@ -983,7 +983,7 @@ public partial class GeneralFunctions
                         // A previous score of 0 makes this Infinity or NaN. Math.Abs(NaN) < 5 is
                         // false, so NaN rates Red.
                         double PChange = 100.00 * currentscoreDouble / previousscoreDouble - 100.00;
-                        Double DifferenceScore = System.Convert.ToDouble(PChange);
+                        Double DifferenceScore = PChange;
                         string DifferenceScoreString = DifferenceScore.ToString();
                         Int32 DifferenceScore1Length = DifferenceScoreString.Length;
                         if (DifferenceScoreString[0].ToString() == "-")

@@ -111,7 +111,7 @@ public partial class GeneralFunctions
                         int iValue = 0;
                         string strcolor = "";
                         string CURRENT_EFP_TOTAL = dt13.Rows[0]["CURRENT_EFP_TOTAL"].ToString();
-                        vlc = CURRENT_EFP_TOTAL.ToString();
+                        vlc = CURRENT_EFP_TOTAL;
                         strResult = strResult + CURRENT_EFP_TOTAL + "<br>";
                         string PREVIOUS_EFP_TOTAL = dt13.Rows[0]["PREVIOUS_EFP_TOTAL"].ToString();
                         strResult = strResult + "PREVIOUS_EFP_TOTAL : " + PREVIOUS_EFP_TOTAL + "<br>";
